@@ -1,0 +1,7 @@
+namespace DM2WebDB
+{
+    public enum DBObject
+    {
+        dmEntityToken
+    }
+}

@@ -1,0 +1,7 @@
+namespace DM2WebDB
+{
+    public enum EDMAttribute
+    {
+        None = 0x00000000
+    };
+}

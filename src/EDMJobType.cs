@@ -1,0 +1,8 @@
+namespace DM2WebDB
+{
+    public enum EDMJobType
+    {
+        Downloading,
+        Pruning
+    }
+}

@@ -1,0 +1,9 @@
+namespace DM2WebDB
+{
+    public enum OnDemandPreviewFeatureStatus
+    {
+        never = 0,
+        allowed = 1,
+        always = 2
+    }
+}

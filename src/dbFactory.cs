@@ -1,0 +1,26 @@
+using DM2WebDB.dmInterface;
+
+namespace DM2WebDB
+{
+    public class dbFactory
+    {
+        /// <summary>
+        /// Only dmToken has a concrete type; every other DBObject value yields null, so callers
+        /// must check the result.
+        /// </summary>
+        public static IdmBase getDBBase(DBObject obj)
+        {
+            switch (obj)
+            {
+                case DBObject.dmToken:
+
+                    return new dmEntityToken();
+
+                default:
+
+                    return null;
+
+            }
+        }
+    }
+}

@@ -1,0 +1,10 @@
+namespace DM2WebDB.dmInterface
+{
+    /// <summary>
+    /// Also inherits the members of IdmBase.
+    /// </summary>
+    public interface IdmEntityToken: IdmBase
+    {
+        object getEntityTokenList();
+    }
+}

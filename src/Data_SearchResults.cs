@@ -1,7 +1,6 @@
 using DM2ContentIndexingDataContract;
 using DM2WebLib.Utils;
 using DM2WebLib;
-using DM2WebLibStandard;
 using System;
 using System.Data;
 using System.Data.Common;

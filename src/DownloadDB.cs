@@ -6,7 +6,6 @@ using System.Linq;
 
 using DM2WebLib ;
 using DM2WebLib.Utils;
-using DM2ContentIndexing;
 using DM2ContentIndexingMsg;
 using DM2ContentIndexingDataContract;
 using DM2WebDB.SQL2005;

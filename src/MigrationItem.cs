@@ -1,6 +1,5 @@
 using System;
 using DM2ContentIndexingDataContract;
-using DM2WebDB.TableBO;
 using DM2ContentIndexingMsg;
 
 namespace DM2WebDB

@@ -6,7 +6,6 @@ using System.Timers;
 using DM2WebLib;
 using DM2WebLib.Utils;
 using DM2WebDB.DorneNia;
-using DM2SearchConfigMsg;
 using QSDKLoginDataContract;
 using DM2ContentIndexingMsg;
 using ApiMsg;

@@ -8,8 +8,6 @@ using System.Data.SqlClient;
 using System.Xml.Linq;
 using DM2WebLib;
 using DM2WebLib.Utils;
-using Directive = DM2WebLib.Directive;
-using IWSNativePrinter = DM2WebLib.IWSNativePrinter;
 namespace DM2WebDB
 {
 	namespace SQL2005

@@ -4,10 +4,6 @@ using System.Data;
 using System.Data.SqlClient;
 using DM2WebLib;
 using DM2WebLib.Utils;
-using DM2WebLib.RTypes;
-using DM2WebDBLib;
-using DM2WebLib.OperationLibrary;
-using DM2WebLib.XmlDllWrapper;
 using System.Security.Cryptography;
 
 namespace DM2WebDB

@@ -2,11 +2,7 @@ using System.Data.SqlClient;
 using System.Data;
 using DM2WebLib;
 using DM2WebLib.Utils;
-using DM2WebLib.RTypes;
-using DM2WebDBLib;
 using System.Security.Cryptography;
-using DM2WebLib.OperationLibrary;
-using DM2WebLib.XmlDllWrapper;
 
 namespace DM2WebDB
 {

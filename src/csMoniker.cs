@@ -1,10 +1,6 @@
 using System.Data;
 using System.Data.SqlClient;
 using DM2WebLib;
-using DM2WebLib.RTypes;
-using DM2WebDBLib;
-using DM2WebLib.OperationLibrary;
-using DM2WebLib.XmlDllWrapper;
 using DM2ContentIndexingMsg;
 
 namespace DM2WebDB

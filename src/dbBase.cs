@@ -379,9 +379,9 @@ namespace DM2WebDB
 		/// To get the column names
 		/// </summary>
 		/// <returns>Column names</returns>
-		public ICollection dmKeys()
+		public List<string> dmKeys()
 		{
-			return row.Keys;
+			return new List<string>(System.Linq.Enumerable.Cast<string>(row.Keys));
 		}
 	
 		/// <summary>

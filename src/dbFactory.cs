@@ -5,14 +5,14 @@ namespace DM2WebDB
     public class dbFactory
     {
         /// <summary>
-        /// Only dmToken has a concrete type; every other DBObject value yields null, so callers
+        /// Only dmEntityToken has a concrete type; every other DBObject value yields null, so callers
         /// must check the result.
         /// </summary>
         public static IdmBase getDBBase(DBObject obj)
         {
             switch (obj)
             {
-                case DBObject.dmToken:
+                case DBObject.dmEntityToken:
 
                     return new dmEntityToken();
 

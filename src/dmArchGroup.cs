@@ -3,7 +3,6 @@ using System.Collections.Generic;
 using System.Data;
 using System.Linq;
 using AppDataContract;
-using CvEntitiesDataContract;
 using CvEntitiesMsg;
 using DM2WebDB.DorneNia;
 using DM2WebLib.Utils;

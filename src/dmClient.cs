@@ -3459,7 +3459,7 @@ namespace DM2WebDB
                                     row => row.Field<int>("cloudId"),
                                     row => row.Field<int>("cloudType"));
         }
-        public bool AppModifyIndexServerForCI(ModifyIndexServerForCIReq req)
+        public bool AppModifyIndexServerForCI(IndexingMsg.ModifyIndexServerForCIReq req)
         {
             csClient csclient = new csClient();
             return csclient.AppModifyIndexServerForCI(req);

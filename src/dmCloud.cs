@@ -1,5 +1,4 @@
 using AppMsg;
-using CVXmlManagedMsgBaseStandard;
 using DM2ContentIndexingMsg;
 using DM2WebDB.DorneNia;
 using DM2WebLib;
@@ -1083,7 +1082,7 @@ namespace DM2WebDB
             object resp = CacheImpl.Get(keyName, CacheImpl.CacheEntity.COLLECTIONS);
             if (resp == null || (collections = resp as List<string>) == null)
             {
-                DataTable clientCollections = new csCloud().GetCollectionInfoByProperties(cloudId, sourceType, subSourceType);
+                DataTable clientCollections = new csCloud().GetCollectionInfoByProperties(cloudId, sourceType, subSourceType, 0);
                 if (clientCollections != null && clientCollections.Rows.Count > 0)
                 {
                     collections = (from row in clientCollections.AsEnumerable()

@@ -3,7 +3,6 @@ using System.Collections.Generic;
 using System.Data;
 using System.Data.SqlClient;
 using DM2WebDB.SQL2005;
-using DM2WebDB.DMCommand;
 
 namespace DM2WebDB
 {

@@ -198,16 +198,16 @@ namespace DM2WebDB
         /// <summary>
         /// Returns null when the lookup yields no rows or no columns; only the first row is used.
         /// </summary>
-        public DM2ContentIndexingDataContract.Container GetCloudInfo(int containerId)
+        public DM2ContentIndexingMsg.Container GetCloudInfo(int containerId)
         {
             csContainer container = new csContainer();
             DataTable containerIdCSDetails = container.GetCloudInfo(containerId);
-            DM2ContentIndexingDataContract.Container containerCloudDetail = null;
+            DM2ContentIndexingMsg.Container containerCloudDetail = null;
 
             if (containerIdCSDetails != null && containerIdCSDetails.Rows != null && containerIdCSDetails.Rows.Count != 0
                 && containerIdCSDetails.Columns != null && containerIdCSDetails.Columns.Count != 0)
             {
-                containerCloudDetail = new DM2ContentIndexingDataContract.Container();
+                containerCloudDetail = new DM2ContentIndexingMsg.Container();
                 containerCloudDetail.containerName = Convert.ToString(containerIdCSDetails.Rows[0][Columns.ContainerName.ToString()]);
                 // A hard cast, so a DBNull or non-int cloudId throws InvalidCastException instead
                 // of defaulting.
@@ -360,7 +360,7 @@ namespace DM2WebDB
                     container.containerGuid = Convert.ToString(row[Columns.ContainerID.ToString()]);
                     container.containerName = Convert.ToString(row[Columns.ContainerName.ToString()]);
                     container.containerType = DM2ContentIndexingMsg.DM2EntityType.ReviewSet; //At present we deal only with review sets. Later will need to change this method for query sets, download sets and tag sets.
-                    container.ownerInfo = new DM2ContentIndexingMsg.UserInfo();
+                    container.ownerInfo = new DM2ContentIndexingDataContract.UserInfo();
                     container.ownerInfo.userGuid = Convert.ToString(row[Columns.UserGUID.ToString()]);
                     container.ownerInfo.userName = row[Columns_User.UserName.ToString()] != System.DBNull.Value ? Convert.ToString(row[Columns_User.UserName.ToString()]) : string.Empty;
                     // Convert.ToInt32 throws on a DBNull Attribute, so this column must always be
@@ -504,7 +504,7 @@ namespace DM2WebDB
             return container.getDeDupliateFieldsForSet(containerId);
         }
 
-        public DM2ContentIndexingDataContract.Container GetContainer(int containerId,string containerGuid)
+        public DM2ContentIndexingMsg.Container GetContainer(int containerId,string containerGuid)
         {
             csContainer container = new csContainer();
             return container.GetContainer(containerId, containerGuid);
@@ -515,12 +515,12 @@ namespace DM2WebDB
         /// that marker back into null, so each later call queries the DB again and replaces the
         /// marker.
         /// </summary>
-        public DM2ContentIndexingDataContract.Container GetTagSet(int tagId)
+        public DM2ContentIndexingMsg.Container GetTagSet(int tagId)
         {
             EvDebugDM2Wrapper logger = LogUtil.getLogger();
             string cacheKey = string.Format("TagSetOfTagId_{0}", tagId);
             //check the cache first
-            DM2ContentIndexingDataContract.Container tagSet = CacheImpl.Get(cacheKey, CacheImpl.CacheEntity.FIVE_MINUTES) as DM2ContentIndexingDataContract.Container;
+            DM2ContentIndexingMsg.Container tagSet = CacheImpl.Get(cacheKey, CacheImpl.CacheEntity.FIVE_MINUTES) as DM2ContentIndexingMsg.Container;
             if (tagSet == null)
             {
                 logger.DebugLvl("dmContainer:GetTagSet", 4, string.Format("Not found tag set for tagid {0} in cache", tagId));
@@ -637,14 +637,14 @@ namespace DM2WebDB
         /// Only company-admin and end-user modes are served; any other mode, like a null request,
         /// yields false.
         /// </summary>
-        public object getUserAndUserGroupsForSharing(object req, DM2ContentIndexingDataContract.SiteMode mode)
+        public object getUserAndUserGroupsForSharing(object req, DM2ContentIndexingMsg.SiteMode mode)
         {
             if (req != null)
             {
                 csContainer container = new csContainer();
-                if (mode == DM2ContentIndexingDataContract.SiteMode.COMPANY_ADMIN_MODE)
+                if (mode == DM2ContentIndexingMsg.SiteMode.COMPANY_ADMIN_MODE)
                     return container.getUserAndUserGroupsForSharingForCompUser(req);
-                else if(mode==DM2ContentIndexingDataContract.SiteMode.END_USER_MODE)
+                else if(mode==DM2ContentIndexingMsg.SiteMode.END_USER_MODE)
                     return container.getUserAndUserGroupsForSharingForEndUser(req);
             }
             return false;
@@ -833,7 +833,7 @@ namespace DM2WebDB
             req.getContainerOptions = option;
 
             req.userGuid = userGuid;
-            req.entityType = DM2ContentIndexingDataContract.DM2EntityType.ReviewSet;
+            req.entityType = DM2ContentIndexingMsg.DM2EntityType.ReviewSet;
 
             DM2ContentIndexingDataContract.GetContainersResp containerResp = new DM2ContentIndexingDataContract.GetContainersResp();
 

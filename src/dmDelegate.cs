@@ -26,7 +26,7 @@ namespace DM2WebDB
         /// </summary>
         public dmDelegate(dbBase v) : base()
         {
-            string[] keys = v.dmKeys();
+            string[] keys = v.dmKeys().ToArray();
             foreach (string key in keys)
             {
                 this[key] = v[key];

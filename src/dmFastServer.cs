@@ -5,9 +5,7 @@ using System.Data.Common;
 using System.Linq;
 using AppMsg;
 using ApiMsg;
-using CVMessage.Response;
 using DM2ContentIndexingMsg;
-using DM2ContentIndexingMsg.Response;
 using DM2WebDB.DorneNia;
 using DM2WebDB.dmInterface;
 using DM2WebDB.SQL2005;
@@ -511,16 +509,16 @@ namespace DM2WebDB
         }
 
 
-        public DM2ContentIndexingDataContract.CIServer GetSharepointInfo(int ClientId)
+        public DM2ContentIndexingMsg.CIServer GetSharepointInfo(int ClientId)
         {
             csFastServer csFastServer = new csFastServer();
-            DM2ContentIndexingDataContract.CIServer server = null;
+            DM2ContentIndexingMsg.CIServer server = null;
             object result = csFastServer.GetSharepointInfo(ClientId);
 
             // Only a DataContract CIServer is returned; any other result type comes back as null.
-            if (result != null && result is DM2ContentIndexingDataContract.CIServer)
+            if (result != null && result is DM2ContentIndexingMsg.CIServer)
             {
-                server = (DM2ContentIndexingDataContract.CIServer)result;
+                server = (DM2ContentIndexingMsg.CIServer)result;
             }
 
             return server;

@@ -3,7 +3,6 @@ using System.Collections.Generic;
 using System.Data;
 using DM2WebDB.DorneNia;
 using DM2WebLib;
-using DM2WebLib.DM2Backup.Type.Commcell;
 using DM2WebLib.DM2Cache;
 using DM2WebLib.Utils;
 using System.Data.SqlClient;
@@ -101,7 +100,7 @@ namespace DM2WebDB
 
             if (!String.IsNullOrWhiteSpace(paramName))
             {
-                val = DM2Cache.Get(paramName, DM2Cache.CacheEntity.GlobalParam);
+                val = DM2Cache.CacheImpl.Get(paramName, DM2Cache.CacheImpl.CacheEntity.GlobalParam);
                 // On a cache miss the value just read is returned at once. It is never the marker,
                 // and the logging and unwrapping further down run only on a cache hit.
                 if(val == null) //No entry found in cache
@@ -114,7 +113,7 @@ namespace DM2WebDB
                         {
 
                             val = new csGlobalParam(this).GetGlobalParam(paramName);
-                            DM2Cache.Add(paramName, val ?? nullval, DM2Cache.CacheEntity.GlobalParam);
+                            DM2Cache.CacheImpl.Add(paramName, val ?? nullval, DM2Cache.CacheImpl.CacheEntity.GlobalParam);
                             if (val == null)
                             {
 
@@ -158,7 +157,7 @@ namespace DM2WebDB
         {
             // Evicts first so the next read reloads from the database; the eviction happens even
             // if the update then fails.
-            DM2Cache.Remove(paramName, DM2Cache.CacheEntity.GlobalParam);
+            DM2Cache.CacheImpl.Remove(paramName, DM2Cache.CacheImpl.CacheEntity.GlobalParam);
             return new csGlobalParam().UpdateGlobalParam(paramName, value, updateModifiedTime);
         }
         //
@@ -205,14 +204,14 @@ namespace DM2WebDB
                 string result = string.Empty;
                 string defaultLink = @"/v11/article?p=features/two_factor_auth/c_tfa_pin_mobile_apps.htm";
 
-                object objRelURL = DM2Cache.Get(@"TFADocumentationRelativeURL", DM2Cache.CacheEntity.Documentation);
+                object objRelURL = DM2Cache.CacheImpl.Get(@"TFADocumentationRelativeURL", DM2Cache.CacheImpl.CacheEntity.Documentation);
                 // A whitespace entry in the cache counts as a miss. The resolved value, or the
                 // default, is cached, so the database is consulted only once per cache lifetime.
                 if (objRelURL == null || String.IsNullOrWhiteSpace(objRelURL.ToString()))
                 {
                     objRelURL = new csGlobalParam(this).GetGlobalParam(@"TFADocumentationRelativeURL");
                     result = (objRelURL == null || String.IsNullOrWhiteSpace(objRelURL.ToString())) ? defaultLink : objRelURL.ToString();
-                    DM2Cache.Add(@"TFADocumentationRelativeURL", result, DM2Cache.CacheEntity.Documentation);
+                    DM2Cache.CacheImpl.Add(@"TFADocumentationRelativeURL", result, DM2Cache.CacheImpl.CacheEntity.Documentation);
                     LogUtil.getLogger ().DebugLvl (@"RelativeTFADocumentationURL", 3, @"Relative URL :[{0}]", result);
                 }
                 else
@@ -240,14 +239,14 @@ namespace DM2WebDB
                 string relativeDefaultLink = string.Empty;
                 string defaultRelLink = @"/v11/article?p=features/two_factor_auth/c_tfa_pin_mobile_apps.htm";
 
-                object objRelURL = DM2Cache.Get(@"TFADocumentationRelativeURL", DM2Cache.CacheEntity.Documentation);
-                object objURL = DM2Cache.Get(@"LinkToDocumentationWebSite", DM2Cache.CacheEntity.Documentation);
+                object objRelURL = DM2Cache.CacheImpl.Get(@"TFADocumentationRelativeURL", DM2Cache.CacheImpl.CacheEntity.Documentation);
+                object objURL = DM2Cache.CacheImpl.Get(@"LinkToDocumentationWebSite", DM2Cache.CacheImpl.CacheEntity.Documentation);
             
                 if (objURL == null || String.IsNullOrWhiteSpace(objURL.ToString()))
                 {
                     objURL = new csGlobalParam(this).GetGlobalParam(@"LinkToDocumentationWebSite");
                     result = (objURL == null || String.IsNullOrWhiteSpace(objURL.ToString())) ? defaultlink : objURL.ToString();
-                    DM2Cache.Add(@"LinkToDocumentationWebSite", result, DM2Cache.CacheEntity.Documentation);
+                    DM2Cache.CacheImpl.Add(@"LinkToDocumentationWebSite", result, DM2Cache.CacheImpl.CacheEntity.Documentation);
                     LogUtil.getLogger ().DebugLvl (@"TFADocumentationURL", 3, @"Doc URL :[{0}]", result);
                 }
                 else
@@ -259,7 +258,7 @@ namespace DM2WebDB
                 {
                     objRelURL = new csGlobalParam(this).GetGlobalParam(@"TFADocumentationRelativeURL");
                     relativeDefaultLink = (objRelURL == null || String.IsNullOrWhiteSpace(objRelURL.ToString())) ? defaultRelLink : objRelURL.ToString();
-                    DM2Cache.Add(@"TFADocumentationRelativeURL", relativeDefaultLink, DM2Cache.CacheEntity.Documentation);
+                    DM2Cache.CacheImpl.Add(@"TFADocumentationRelativeURL", relativeDefaultLink, DM2Cache.CacheImpl.CacheEntity.Documentation);
                     LogUtil.getLogger ().DebugLvl (@"RelativeTFADocumentationURL", 3, @"Relative URL :[{0}]", relativeDefaultLink);
                 }
                 else
@@ -279,7 +278,7 @@ namespace DM2WebDB
                 // the limit. The resolved value, default included, is cached as an int.
                 int value = Int32.MaxValue;
 
-                Object o = DM2Cache.Get("FailedLoginAttemptLimit", DM2Cache.CacheEntity.ServiceCatalog);
+                Object o = DM2Cache.CacheImpl.Get("FailedLoginAttemptLimit", DM2Cache.CacheImpl.CacheEntity.ServiceCatalog);
                 if (null == o
                     || !Int32.TryParse(o.ToString(), out value)
                     )
@@ -291,7 +290,7 @@ namespace DM2WebDB
                         // MaxValue.
                         Int32.TryParse(o.ToString(), out value);
                     }
-                    DM2Cache.Add(@"FailedLoginAttemptLimit", value, DM2Cache.CacheEntity.ServiceCatalog);
+                    DM2Cache.CacheImpl.Add(@"FailedLoginAttemptLimit", value, DM2Cache.CacheImpl.CacheEntity.ServiceCatalog);
                     LogUtil.getLogger().DebugLvl(@"FailedLoginAttemptLimit", 3, @"Skip cache check for emails? :[{0}]", value.ToString());
                 }
                 return value;
@@ -304,7 +303,7 @@ namespace DM2WebDB
             {
                 int value = Int32.MaxValue;
 
-                Object o = DM2Cache.Get("AccountLockDuration", DM2Cache.CacheEntity.ServiceCatalog);
+                Object o = DM2Cache.CacheImpl.Get("AccountLockDuration", DM2Cache.CacheImpl.CacheEntity.ServiceCatalog);
                 if (null == o
                     || !Int32.TryParse(o.ToString(), out value)
                     )
@@ -316,7 +315,7 @@ namespace DM2WebDB
                         // cached.
                         Int32.TryParse(o.ToString(), out value);
                     }
-                    DM2Cache.Add(@"AccountLockDuration", value, DM2Cache.CacheEntity.ServiceCatalog);
+                    DM2Cache.CacheImpl.Add(@"AccountLockDuration", value, DM2Cache.CacheImpl.CacheEntity.ServiceCatalog);
                     LogUtil.getLogger().DebugLvl(@"AccountLockDuration", 3, @"Skip cache check for emails? :[{0}]", value.ToString());
                 }
                 return value;
@@ -330,7 +329,7 @@ namespace DM2WebDB
         {
             bool value = false;
 
-            Object o = DM2Cache.Get("SkipEmailsRecallCacheCheck", DM2Cache.CacheEntity.ServiceCatalog);
+            Object o = DM2Cache.CacheImpl.Get("SkipEmailsRecallCacheCheck", DM2Cache.CacheImpl.CacheEntity.ServiceCatalog);
             if (null == o 
                 || !Boolean.TryParse(o.ToString(), out value)
                 )
@@ -340,7 +339,7 @@ namespace DM2WebDB
                 {
                 Boolean.TryParse(o.ToString(), out value);
                 }
-               DM2Cache.Add(@"SkipEmailsRecallCacheCheck", value, DM2Cache.CacheEntity.ServiceCatalog);
+               DM2Cache.CacheImpl.Add(@"SkipEmailsRecallCacheCheck", value, DM2Cache.CacheImpl.CacheEntity.ServiceCatalog);
                LogUtil.getLogger().DebugLvl(@"isEmailRecallCacheCheckToBeSkipped", 3, @"Skip cache check for emails? :[{0}]", value.ToString());
             }
             return value;
@@ -383,7 +382,7 @@ namespace DM2WebDB
                     {
                         // The list is written to the cache under EdiscoveryAccessNode but never
                         // read back here; the selection below uses only the freshly parsed list.
-                        DM2Cache.Add("EdiscoveryAccessNode", eDiscoveryAccessNodes);
+                        DM2Cache.CacheImpl.Add("EdiscoveryAccessNode", eDiscoveryAccessNodes);
                     }
                 }
 
@@ -407,7 +406,7 @@ namespace DM2WebDB
             get
             {
                 bool ret = true;
-                Object param = DM2Cache.Get("HardDeleteIndexServerCollection", DM2Cache.CacheEntity.GlobalParam);
+                Object param = DM2Cache.CacheImpl.Get("HardDeleteIndexServerCollection", DM2Cache.CacheImpl.CacheEntity.GlobalParam);
                 // Only a cached bool counts as a hit; anything else forces a reload. The default
                 // is true, and only "False" turns it off.
                 if (param == null || !(param is bool))
@@ -418,7 +417,7 @@ namespace DM2WebDB
                         ret = String.Compare(Boolean.FalseString, param.ToString(), StringComparison.InvariantCultureIgnoreCase) != 0;
                     }
                     //Add value to Cache
-                    DM2Cache.AddWithExpiry("HardDeleteIndexServerCollection", ret, DM2Cache.CacheEntity.GlobalParam);
+                    DM2Cache.CacheImpl.AddWithExpiry("HardDeleteIndexServerCollection", ret, DM2Cache.CacheImpl.CacheEntity.GlobalParam);
                     LogUtil.getLogger().DebugLvl(@"HardDeleteIndexServerCollection", 3, @"HardDeleteIndexServerCollection :[{0}]", ret);
                 }
                 else

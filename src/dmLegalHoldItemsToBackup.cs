@@ -301,7 +301,7 @@ namespace DM2WebDB
                     {
                         return false;
                     }
-                    Container containerInfo = new Container();
+                    LegalHolDMsg.Container containerInfo = new LegalHolDMsg.Container();
                     // Container info always comes from the first item, so every item in the list
                     // is taken to share one container.
                     XMLHelper.ReadXml(backupItemsList[0].ContainerXML, containerInfo);

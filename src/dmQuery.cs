@@ -10,9 +10,6 @@ using DM2WebDB.dmInterface;
 using DM2WebLib.Utils;
 using DM2WebLib;
 using DM2WebLib.Enums;
-using DM2WebLib.DM2Exceptions;
-using DM2WebDB.Extensions;
-using DM2WebLib.PassConv;
 using DM2WebDB.DorneNia;
 using DM2WebDB.SQL2005;
 

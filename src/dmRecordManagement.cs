@@ -8,12 +8,10 @@ using DM2WebDB.SQL2005;
 
 using DM2WebLib;
 using DM2WebLib.Utils;
-using DM2WebLib.Network;
 
 using DM2ContentIndexingDataContract;
 using DM2ContentIndexingMsg;
 
-using DM2WebLib.DM2Exceptions;
 #endregion Using Directives
 
 namespace DM2WebDB

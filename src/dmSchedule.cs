@@ -6,11 +6,8 @@ using System.IO;
 using DM2WebDB.DorneNia;
 using DM2WebDB.SQL2005;
 
-using CVGuiMsg=global::CVXmlManagedMsg.CVGuiMsg;
 
-using TMMsgMsg=global::CVXmlManagedMsg.TMMsgMsg;
 
-using CVMessage=global::CVXmlManagedMsg.CVMessage;
 
 namespace DM2WebDB
 {

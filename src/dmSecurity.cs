@@ -6,37 +6,21 @@ using System.Threading;
 using System.Linq;
 
 using ApiMsg;
-using DM2ConfigDB;
-using DM2ConfigDB.Endpoint;
 using DM2WebDB.DorneNia;
-using DM2WebDB.DorneNia.Ops;
-using DM2WebDB.DorneNia.Procedure;
 using DM2WebDB.dmInterface;
 
-using DM2Policy = DM2WebDB.dmInterface.DM2Policy;
 
 using DM2ContentIndexingMsg;
 using DM2ContentIndexingDataContract;
 
 using AppMsg;
-using HtmlServerMessages;
 using CvEntitiesMsg;
-using CvXmlMsgIndexer;
-using CVXmlManagedMessaging;
-using EV.ContentIndexing.WinService.File.Browse;
-using EV.ContentIndexing.WinService.File.Type;
-using EV.ContentIndexing.WinService.File.Search;
 
-using DM2WebLib.CoreDataContract.Response;
 using DM2WebLib;
 using DM2WebLib.Utils;
-using DM2WebLib.DorneniaPermissionMgr;
 using DM2WebLib.AuthManager;
 using DM2WebLib.DM2Cache;
-using DM2WebLib.PolicyHandling;
 using DM2WebLib.Security.utils;
-using DM2WebLib.analytics.common;
-using DM2WebLib.custom;
 using DM2WebLib.CustomGen;
 
 namespace DM2WebDB
@@ -1729,7 +1713,7 @@ namespace DM2WebDB
             return new csSecurity().GetUserInfoForEmail(email, ref userName, ref userId);
         }
 
-        public bool GetUsersWithEmail(String userName, String email, ref List<AppMsg.UserInfo> users)
+        public bool GetUsersWithEmail(String userName, String email, ref List<DM2ContentIndexingDataContract.UserInfo> users)
         {
             return new csSecurity().GetUsersWithEmail(userName, email, ref users);
         }

@@ -10,7 +10,6 @@ using DM2WebDB.SQL2005;
 using DM2WebDB.dmInterface;
 using DM2WebDB.DorneNia;
 using System.Linq;
-using QSDKApiCsWrapperStandard;
 
 namespace DM2WebDB
 {

@@ -5,11 +5,9 @@ using System.Data;
 using System.Collections;
 using System.Linq;
 using DM2WebLib;
-using DM2WebLib.SearchConst;
 using DM2WebLib.Utils;
 using DM2WebDB.DorneNia;
 using DM2WebDB.SQL2005;
-using CVGuiMsg = global::CVXmlManagedMsg.CVGuiMsg;
 using System.Collections.Generic;
 
 

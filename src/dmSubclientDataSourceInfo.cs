@@ -4,18 +4,8 @@ using System.Data;
 using System.Data.Common;
 using System.Linq;
 using AppMsg;
-using CVDM2WebLibStandard;
-using DM2ClientDataSource;
 using DM2WebLib.Utils;
-using DM2WebLibStandard;
-using DM2WebLibStandard.WebAdminAPI;
 using System.Xml.Serialization;
-using DM2Services.WebServices.WebConsole.Commcell;
-using DM2WebDBCore.Utils;
-using DM2WebLibStandard.Enums.Account;
-using DM2WebLibStandard.Enums.EDShortcut;
-using CVWSDataContractStandard.Models;
-using DM2WebLibStandard.Utils;
 
 namespace DM2WebDB
 {

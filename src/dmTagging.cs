@@ -9,7 +9,6 @@ using DM2ContentIndexingDataContract;
 using DM2WebLib;
 using DM2WebLib.Utils;
 using DM2WebDB.DorneNia;
-using DM2WebDB.ESX;
 using DM2WebDB.SQL2005;
 using DM2WebDB.dmInterface;
 
@@ -257,10 +256,10 @@ namespace DM2WebDB
                     {
                         SaveTagRespObj = XMLHelper.ReadXml(response, null, "CVGuiDataContract",
                                                             XmlUtil.GetDataContractAssemblyName());
-                        if (SaveTagRespObj != null && SaveTagRespObj is CVGuiDataContract.GenericResp)
+                        if (SaveTagRespObj != null && SaveTagRespObj is AppMsg.GenericResp)
                         {
                             //Get Error Code and String.
-                            CVGuiDataContract.GenericResp dorneNiaStdSaveTagResp = (CVGuiDataContract.GenericResp)SaveTagRespObj;
+                            AppMsg.GenericResp dorneNiaStdSaveTagResp = (AppMsg.GenericResp)SaveTagRespObj;
                             Error errResp = ErrorUtil.GetDM2ErrorObject(dorneNiaStdSaveTagResp);
                             SaveTagResponse = new TagOperationResp();
                             SaveTagResponse.errList = new List<Error>();
@@ -637,7 +636,7 @@ namespace DM2WebDB
         /// <summary>
         /// Validates the input tags and returns the ones the user has access to.
         /// </summary>
-        public List<DM2ContentIndexingMsg.Tag> validateTagInformation(int userId, string tagIdCommaSepList, string tagGuidCommaSepList, out bool accessDenied, out bool valid) 
+        public List<DM2ContentIndexingDataContract.Tag> validateTagInformation(int userId, string tagIdCommaSepList, string tagGuidCommaSepList, out bool accessDenied, out bool valid) 
         {
             const string methodName = "dmTagging:validateTagInformation";
             EvDebugDM2Wrapper llLog = LogUtil.getLogger();
@@ -645,12 +644,12 @@ namespace DM2WebDB
             accessDenied = false;
 
             DataTable matchingTagsInfoTable = new csTagging().validateTagInformation( userId, tagIdCommaSepList, tagGuidCommaSepList);
-            List<DM2ContentIndexingMsg.Tag> accessibleTags = new List<DM2ContentIndexingMsg.Tag>();
+            List<DM2ContentIndexingDataContract.Tag> accessibleTags = new List<DM2ContentIndexingDataContract.Tag>();
             if (matchingTagsInfoTable?.Rows.Count > 0)
             {
                 foreach (DataRow row in matchingTagsInfoTable.Rows)
                 {
-                    DM2ContentIndexingMsg.Tag tag = new DM2ContentIndexingMsg.Tag()
+                    DM2ContentIndexingDataContract.Tag tag = new DM2ContentIndexingDataContract.Tag()
                     {
                         tagId = row[dmTagging.Columns.TagID.ToString()] != DBNull.Value ? Convert.ToInt32(row[dmTagging.Columns.TagID.ToString()]) : 00,
                         id = row[dmTagging.Columns.id.ToString()] != DBNull.Value ? Convert.ToString(row[dmTagging.Columns.id.ToString()]) : string.Empty,

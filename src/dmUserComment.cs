@@ -1,7 +1,6 @@
 using System;
 using System.Data.Common;
 using System.Data;
-using CVWSDataContract;
 using DM2ContentIndexingDataContract;
 using DM2WebLib;
 using DM2WebDB.SQL2005;

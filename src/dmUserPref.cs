@@ -10,13 +10,9 @@ using DM2WebDB;
 using DM2WebLib;
 using DM2WebDB.SQL2005;
 using DM2WebDB.DorneNia;
-using DM2WebLib.MessageHandler;
-using DM2WebLib.Http;
 using DM2WebLib.DM2Cache;
-using DM2WebLib.Smtp;
 using DM2WebLib.Utils;
 using DM2ContentIndexingMsg;
-using CVIMWSDataContractIM;
 
 
 namespace DM2WebDB

@@ -5,7 +5,6 @@ using System.Transactions;
 
 using DM2WebDB.DorneNia;
 using DM2WebLib;
-using AppMsg = DM2WebLib.ProtobufData;
 using DM2WebLib.Utils;
 using DM2ContentIndexingDataContract;
 

@@ -1,7 +1,7 @@
 using System.Collections.Generic;
 
 using DM2WebLib;
-using AppMsg = DM2WebLib.ProtobufData;
+using AppMsg;
 using DM2ContentIndexingDataContract;
 using DM2WebDB.DorneNia.CvEvents;
 using DM2WebLib.Utils;

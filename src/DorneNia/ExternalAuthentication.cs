@@ -7,6 +7,7 @@ using System.IO;
 using System.Text;
 using System.Xml.XPath;
 using DM2ContentIndexingDataContract;
+using DM2ContentIndexingMsg;
 using DM2WebLib;
 using DM2WebLib.DM2Cache;
 using DM2WebLib.Utils;

@@ -69,7 +69,7 @@ namespace DM2WebDB.DorneNia
                 {
                     // The procedure runs only when GetSPToExecute returns true; otherwise the
                     // method returns null without logging.
-                    if (GetSPToExecute(spName, "99999999999999999999", out spName))
+                    if (GetSPToExecute(spName, "99999999999999999999", ref spName))
                     {
                         var sqlCommand = new SqlCommand(spName) { CommandType = CommandType.StoredProcedure };
                         sqlCommand.Parameters.AddWithValue("@ArchFileIDList", input);

@@ -37,7 +37,7 @@ namespace DM2WebDB.DorneNia
             String sOut = string.Empty;
 
             // When GetSPToExecute returns false, nothing runs and an empty string is returned.
-            if (GetSPToExecute(SPNameToExecute, "99999999999999999999", out SPNameToExecute))
+            if (GetSPToExecute(SPNameToExecute, "99999999999999999999", ref SPNameToExecute))
             {
                 var output = new DataTable();
                 try

@@ -10,9 +10,6 @@ using System.Text;
 
 using DM2WebLib;
 using DM2WebLib.Utils;
-using CVUriMgrLib;
-using DM2WebCommonCs.DB;
-using DM2WebDBCore.ComplianceDirector;
 using TMMsgMsg;
 using CvEntitiesMsg;
 

@@ -12,7 +12,6 @@ using AppMsg;
 using System.Linq;
 using DM2ContentIndexingMsg;
 using static DM2WebLib.CSGlobalConstants;
-using DM2WebDBCore.DC.cs_DB;
 
 
 namespace DM2WebDB.DorneNia {
@@ -2483,7 +2482,7 @@ AND B.attrVal in('{1}', '{2}')", (int)IdaMsg.CVApptype.CV_APPTYPE_DATAARCHIVER, 
             {
                 log.logException("csClient::GetUserSessionInfo", e);
                 // Failures come back as error code 99 in the response.
-                apiResp.error = new ApiMsg.GenericResp() { errorCode = 99, errorMessage = "Exception Occured while retrieving GetUserSessionInfo" };
+                apiResp.error = new AppMsg.GenericResp() { errorCode = 99, errorMessage = "Exception Occured while retrieving GetUserSessionInfo" };
             }
 
             return apiResp;
@@ -2596,7 +2595,7 @@ AND B.attrVal in('{1}', '{2}')", (int)IdaMsg.CVApptype.CV_APPTYPE_DATAARCHIVER, 
             catch (Exception e)
             {
                 log.logException("csClient::GetEdgeAuditNotificationFlags", e);
-                apiResp.error = new ApiMsg.GenericResp() { errorCode = 99, errorMessage = "Exception Occured while retrieving GetEdgeAuditNotificationFlags" };
+                apiResp.error = new AppMsg.GenericResp() { errorCode = 99, errorMessage = "Exception Occured while retrieving GetEdgeAuditNotificationFlags" };
             }
 
             return apiResp;
@@ -2627,7 +2626,7 @@ AND B.attrVal in('{1}', '{2}')", (int)IdaMsg.CVApptype.CV_APPTYPE_DATAARCHIVER, 
             catch (Exception e)
             {
                 log.logException("csClient::GetEdgeAuditPolicy", e);
-                apiResp.error = new ApiMsg.GenericResp() { errorCode = 99, errorMessage = "Exception Occured while retrieving GetEdgeAuditPolicy" };
+                apiResp.error = new AppMsg.GenericResp() { errorCode = 99, errorMessage = "Exception Occured while retrieving GetEdgeAuditPolicy" };
             }
 
             return apiResp;

@@ -4,11 +4,7 @@ using System.Data;
 using System.Data.SqlClient;
 using System.Text;
 
-using DM2ContentIndexingMsg = DM2Msg.ContentIndexing;
 using DM2WebLib.Utils;
-using AppMsg = Msg.CVMsgUtilsCsCloudMgmt;
-using CommonMsg = Msg.Common;
-using IdaMsg = Msg.ApplicationMgmt;
 
 namespace DM2WebDB.DorneNia
 {

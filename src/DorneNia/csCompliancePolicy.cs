@@ -1,14 +1,11 @@
 using System;
 using System.Collections.Generic;
 using DM2WebLib.Utils;
-using Plugin.CV;
 using DM2WebDB.SQL2005;
 using System.Data;
 using System.Data.SqlClient;
-using CorpLogLib;
 using DM2WebLib;
 using TMMsgMsg;
-using XmlManagedMsghandler;
 using XmlManagedMsg;
 using DM2ContentIndexingMsg;
 

@@ -5,7 +5,6 @@ using System.Linq;
 
 using DM2WebLib;
 using DM2WebLib.Utils;
-using dmContainer = DM2ContentIndexingDataContract.Container;
 
 using System.Data.SqlClient;
 
@@ -669,8 +668,8 @@ namespace DM2WebDB.DorneNia
                 sql = string.Format(@"SELECT distinct {1} FROM DM2Container	WITH (NOLOCK)
 	                        WHERE {2} = {0} AND LEN(ISNULL({1},'')) > 0 ", 
                         (int)containerType, 
-                        DM2ContentIndexingDataContract.Container.Columns.containerGuid.ToString(), 
-                        DM2ContentIndexingDataContract.Container.Columns.containerType.ToString());
+                        DM2ContentIndexingMsg.Container.Columns.containerGuid.ToString(), 
+                        DM2ContentIndexingMsg.Container.Columns.containerType.ToString());
                 dt = doSafeSelect(sql);
                 if (dt != null && dt.Rows != null && dt.Rows.Count > 0)
                 {
@@ -909,9 +908,9 @@ WHERE TP.PropertyName = 'DeDuplicateFields' AND TP.EntityId = @containerId AND T
         /// <param name="containerId">container id of container</param>
         /// <param name="containerGuid">Guid id of container</param>
         /// <returns>Container if found else null</returns>
-        internal dmContainer GetContainer(int containerId, string containerGuid)
+        internal DM2ContentIndexingMsg.Container GetContainer(int containerId, string containerGuid)
         {
-            dmContainer container = null;
+            DM2ContentIndexingMsg.Container container = null;
 
             // A positive id takes priority and the GUID is ignored. An id of 0 or less filters by
             // GUID. The column name comes from the two literals here, and the value is always
@@ -951,16 +950,16 @@ WHERE TP.PropertyName = 'DeDuplicateFields' AND TP.EntityId = @containerId AND T
         /// </summary>
         /// <param name="function">Name of the calling function, used for logging</param>
         /// <param name="r">Row holding the container data</param>
-        private static dmContainer PopulateContainer(string function, DataRow r)
+        private static DM2ContentIndexingMsg.Container PopulateContainer(string function, DataRow r)
         {
             // The hard casts need attribute and cloudId to be non-NULL, or PopulateContainer
             // throws on the cast.
-            dmContainer cx = new dmContainer()
+            DM2ContentIndexingMsg.Container cx = new DM2ContentIndexingMsg.Container()
             {
                 containerId = (int)r["containerId"],
                 containerGuid = r["containerGuid"].ToString(),
                 containerName = (string)r["containerName"],
-                containerType = (DM2ContentIndexingDataContract.DM2EntityType)r["containerType"],
+                containerType = (DM2ContentIndexingMsg.DM2EntityType)r["containerType"],
                 attribute = (int)r["attribute"],
                 cloudId = (int)r["cloudId"]
             };
@@ -974,9 +973,9 @@ WHERE TP.PropertyName = 'DeDuplicateFields' AND TP.EntityId = @containerId AND T
         /// </summary>
         /// <param name="tagId">id of the tag</param>
         /// <returns>Container if found else null</returns>
-        internal dmContainer GetTagSet(int tagId)
+        internal DM2ContentIndexingMsg.Container GetTagSet(int tagId)
         {
-            dmContainer container = null;
+            DM2ContentIndexingMsg.Container container = null;
 
             SqlCommand cmd = new SqlCommand();
 

@@ -8,13 +8,6 @@ using System.Data.SqlTypes;
 using System.Linq;
 using System.Text;
 using XmlManagedMsg;
-using ErrorMessagesMsg;
-using DM2ComplianceMessagesMsg;
-using CVXmlManagedMsgWebReport;
-using XmlManagedMsgBase;
-using awsoap.datacontract;
-using DM2WebDBCore;
-using CVMSSQLDBCore;
 using DM2WebLib;
 using DM2WebLib.Utils;
 
@@ -246,7 +239,7 @@ internal sealed class csSchedule : csBase
                 else
                     taskName = "Info Management Restore";
 
-                TMMsgMsg.CreateTaskReq cTaskReq = CreateTaskRequest(taskInfo, taskName);
+                TMMsgMsg.CreateTaskReq cTaskReq = CreateTaskRequest(taskInfo, taskName, 0, 123);
 
                 SqlCommand command1 = new SqlCommand(storedProcedure)
                 {
@@ -343,9 +336,9 @@ internal sealed class csSchedule : csBase
                                     }
                                     else if (xmlTagType.GetHashCode() == (int)TMMsgMsg.TagType.COM_GENERIC_RESP)
                                     {             
-                                        TMMsgMsg.GenericResp genericResp = new TMMsgMsg.GenericResp();
+                                        AppMsg.GenericResp genericResp = new AppMsg.GenericResp();
                                         logger.DebugLvl(funcName, 1, "Restore returned with error. Response XML for CreateTaskReq. XML :[{0}]", xmlReq);
-                                        genericResp = (TMMsgMsg.GenericResp)XMLDecoder.ReadXml(xmlReq, genericResp);
+                                        genericResp = (AppMsg.GenericResp)XMLDecoder.ReadXml(xmlReq, genericResp);
                                         resp.errorCode = (uint)genericResp.errorCode;
                                         resp.errorString = genericResp.errorMessage;
                                     }

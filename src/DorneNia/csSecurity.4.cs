@@ -1,23 +1,17 @@
 using System;
 using System.Runtime.Serialization.Json;
-using CVXmlManagedMsg.CvApiMsg;
 using System.Xml.Serialization;
 using System.Text;
 using DM2WebLib;
-using DM2WebDLL;
 using DM2WebLib.Utils;
-using CVXmlManagedMsg.CvEntitiesMsg;
+using CvEntitiesMsg;
 using System.Data.SqlClient;
 using DM2WebLib.DM2Cache;
 using System.Data;
 using System.Security.Cryptography;
 using System.Security.Principal;
 using System.Collections.Generic;
-using CVXmlManagedMsg.CvAppMsg;
-using CVIMWSDataContract.IMWS;
 using CV.WebServer.Handlers;
-using ApiMsg = CVXmlManagedMsg.CvApiMsgWrapper;
-using AppMsg = CVXmlManagedMsg.CvAppMsgWrapper;
 using System.Net.Security;
 using System.Security.Cryptography.X509Certificates;
 
@@ -151,7 +145,7 @@ namespace DM2WebDB.DorneNia
         /// <param name="email">Email to search</param>
         /// <param name="users">List of users matching on the search field criteria</param>
         /// <returns></returns>
-        public bool GetUsersWithEmail(string userName, string email, ref List<AppMsg.UserInfo> users)
+        public bool GetUsersWithEmail(string userName, string email, ref List<DM2ContentIndexingDataContract.UserInfo> users)
         {
             string funcName = "csSecurity::GetUsersWithEmail";
             EvDebugDM2Wrapper dbgLogger = DM2WebLib.Utils.LogUtil.getLogger(appName);
@@ -192,7 +186,7 @@ namespace DM2WebDB.DorneNia
                         string userGuid = row.Field<string>("userGuid");
                         email = row.Field<string>("email");
 
-                        AppMsg.UserInfo userInfo = new AppMsg.UserInfo
+                        DM2ContentIndexingDataContract.UserInfo userInfo = new DM2ContentIndexingDataContract.UserInfo
                         {
                             userEntity = new UserEntity
                             {
@@ -395,7 +389,7 @@ namespace DM2WebDB.DorneNia
 
             string _xmlReq = XMLHelper.encode(msgQueryReq);
             cvSMTPEmailTemplateMgr templateObj = new cvSMTPEmailTemplateMgr();
-            ApiMsg.GenericResp resp = templateObj.SendEmailTemplateMail(id, localeId, _xmlReq);
+            AppMsg.GenericResp resp = templateObj.SendEmailTemplateMail(id, localeId, _xmlReq);
 
             // include new email template flow with modifid body.
             if (resp.errorCode == 587206195)

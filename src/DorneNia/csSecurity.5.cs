@@ -59,7 +59,7 @@ namespace DM2WebDB.DorneNia
         /// <param name="id">User Id for which PIN info is needed</param>
         /// <param name="login">Login for which PIN info is needed</param>
         /// <param name="firstPin"> If there is already a secret, we send first pin from PINFromEnd </param>
-        /// <returns>ApiMsg.GenericResp</returns>
+        /// <returns>AppMsg.GenericResp</returns>
         private GenericResp EmailTFAPinInfoForUser(int id, string login, string mailTo, bool secretExists, String secret, string firstPin)
         {
             const string me = "csSecurity::EmailTFAPinInfoForUser";
@@ -348,12 +348,12 @@ namespace DM2WebDB.DorneNia
                         bool alwaysCopy = false;
                         aDAuthenticator.SearchUserName = userAlias;
                         ADCommonNames = string.Join(",", aDAuthenticator.ADUserGroupCommonNames);
-                        base.GetADUserLogin(userAlias, domain, ADCommonNames, groupCount, alwaysCopy, ref lastUpdateTime, aDAuthenticator.ADUserGUID, mailTo, ref id, false, ref errorCode, ref errorString, false, true, aDAuthenticator.UserDisplayName, 0, null);
+                        GetADUserLogin(userAlias, domain, ADCommonNames, groupCount, alwaysCopy, ref lastUpdateTime, aDAuthenticator.ADUserGUID, mailTo, ref id, false, ref errorCode, ref errorString, false, true, aDAuthenticator.UserDisplayName, 0, null);
                     }
                     if (secret != "")
                     {
                         // Email PIN from the secret
-                        base.EmailTFADetails(id, login, null, firstPin, mailTo, 0, ref errorString, ref errorCode);
+                        EmailTFADetails(id, login, null, firstPin, mailTo, 0, ref errorString, ref errorCode);
                         if (errorCode > 0)
                         {
                             EvDebugDM2Wrapper.DebugLvl(me, 1, "secret exists. errorCode=[{0}], errorString=[{1}]", errorCode, errorString);
@@ -368,7 +368,7 @@ namespace DM2WebDB.DorneNia
                             {
                                 string[] pins = allPins.Split(',');
                                 firstPin = pins[0];
-                                base.EmailTFADetails(id, login, secret, firstPin, mailTo, 0, ref errorString, ref errorCode);
+                                EmailTFADetails(id, login, secret, firstPin, mailTo, 0, ref errorString, ref errorCode);
                                 if (errorCode > 0)
                                 {
                                     EvDebugDM2Wrapper.DebugLvl(me, 1, "secret doesn't exists. errorCode=[{0}], errorString=[{1}]", errorCode, errorString);

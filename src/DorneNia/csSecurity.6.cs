@@ -10,19 +10,13 @@ using System.Linq.Expressions;
 
 
 using CvEntitiesMsg;
-using CvGSMsg;
-using CVIMWSDataContract;
 using CVQSDKApiCsWrapper;
-using DM2CommonUtils;
 using DM2WebLib;
 using DM2WebLib.Security;
-using DM2WebLib.Storage;
 using DM2WebLib.Utils;
 using DM2ContentIndexingDataContract;
 using DM2ContentIndexingMsg;
-using DM2WebDB.Security;
 using System.Xml;
-using CVErrorMessageFramework;
 
 #endregion
 

@@ -7,22 +7,16 @@ using DM2WebLib;
 using DM2WebLib.Utils;
 using QSDKLoginDataContract;
 using DM2ContentIndexingMsg;
-using DM2SearchResultMsg;
-using DM2CommSrvAdminMsg;
-using DM2FileMgmtMsg;
-using DM2DataCollectionMsg;
-using DM2DataMgmtMsg;
 using CVQSDKApiCsWrapper;
 
 
-using IMWSDataContracts;
 
 namespace DM2WebDB.DorneNia
 {
     /// <summary>
     /// This is the implementation class csSecurity.
     ///</summary>
-    internal sealed class csSecurity : csBase
+    internal sealed partial class csSecurity : csBase
     {
 
         /// <summary>

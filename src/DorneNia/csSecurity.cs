@@ -4,8 +4,6 @@ using System.Data;
 using System.Data.SqlClient;
 using DM2WebLib;
 using DM2WebLib.Utils;
-using DM2WebLib.CPDP;
-using DM2WebLib.Mail;
 using System.Net.Mail;
 
 namespace DM2WebDB.DorneNia
@@ -60,7 +58,7 @@ namespace DM2WebDB.DorneNia
                 /// <summary>
                 /// Dynamic Resolution of Stored Procedure
                 /// </summary>
-                if (!GetSPToExecute("sec_createUserFromGUID", "99999999999999999999", out storedProcToExecute))
+                if (!GetSPToExecute("sec_createUserFromGUID", "99999999999999999999", ref storedProcToExecute))
                 {
                     /// Unable to get Dynamic SP Name
                     return 0;
@@ -229,7 +227,7 @@ namespace DM2WebDB.DorneNia
             /// <summary>
             /// Dynamic Resolution of Stored Procedure
             /// </summary>
-            if (!GetSPToExecute(nameof(IsValidGalaxyUser), "99999999999999999999", out storedProcToExecute))
+            if (!GetSPToExecute(nameof(IsValidGalaxyUser), "99999999999999999999", ref storedProcToExecute))
             {
                 /// Unable to get Dynamic SP Name
                 evDebugDM2.Error("csSecurity::IsValidGalaxyUser", "GetSPToExecute failed");
@@ -453,7 +451,7 @@ namespace DM2WebDB.DorneNia
             // own result, and the method still returns false so the caller waits for the one-time
             // code.
             if (errorCode == 0) // no error, overwrite SQL "you are locked out" input error string with TFA email sent detail string
-                EmailTFADetails(Id, login, userSecret, userOTP, userMailTo, localeId, out errorString, out errorCode);
+                EmailTFADetails(Id, login, userSecret, userOTP, userMailTo, localeId, ref errorString, ref errorCode);
             return false;
         }
         internal bool TFA_IsValidGalaxyUser(string userId, string userPswd, int localeId, ref int Id, ref string userGuid, ref string errorString, ref int errorCode)
@@ -548,7 +546,7 @@ namespace DM2WebDB.DorneNia
                 /// <summary>
                 /// Dynamic Resolution of Stored Procedure
                 /// </summary>
-                if (!GetSPToExecute("sec_ADUserLogin", "99999999999999999999", out storedProcToExecute))
+                if (!GetSPToExecute("sec_ADUserLogin", "99999999999999999999", ref storedProcToExecute))
                 {
                     /// Unable to get Dynamic SP Name
                     return gADUsers;
@@ -641,7 +639,7 @@ namespace DM2WebDB.DorneNia
             /// <summary>
             /// Dynamic Resolution of Stored Procedure
             /// </summary>
-            if (!GetSPToExecute("sec_getProviderList", "99999999999999999999", out storedProcToExecute))
+            if (!GetSPToExecute("sec_getProviderList", "99999999999999999999", ref storedProcToExecute))
             {
             /// Unable to get Dynamic SP Name
             /// Return Empty Table
@@ -671,7 +669,7 @@ namespace DM2WebDB.DorneNia
             /// <summary>
             /// Dynamic Resolution of Stored Procedure
             /// </summary>
-            if (!GetSPToExecute("sec_getProviderListAttributeMap", "99999999999999999999", out storedProcToExecute))
+            if (!GetSPToExecute("sec_getProviderListAttributeMap", "99999999999999999999", ref storedProcToExecute))
             {
                 /// Unable to get Dynamic SP Name
                 /// Return Empty Table

@@ -7,7 +7,6 @@ using System.Xml.Serialization;
 using System.Collections.Generic;
 using DM2ContentIndexingDataContract;
 using DM2ContentIndexingMsg;
-using DM2ContentIndexing;
 using DM2WebLib;
 using DM2WebLib.Utils;
 

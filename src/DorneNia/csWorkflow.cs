@@ -2,7 +2,6 @@ using System;
 using System.Data;
 using System.Data.SqlClient;
 using DM2WebLib;
-using DM2WebLib.Responses;
 using DM2WebLib.Utils;
 
 namespace DM2WebDB.DorneNia

@@ -4,8 +4,6 @@ using DM2WebLib;
 using DM2WebLib.Utils;
 using DM2WebDB.DorneNia.sea;
 using DM2WebDB.DorneNia.DownloadCenter;
-using ProcMsg = CVXmlManagedMsgCore.ProcMsgCore;
-using AppMsg = CVXmlManagedMsgCore.AppMsgCore;
 
 namespace DM2WebDB.DownloadCenter
 {

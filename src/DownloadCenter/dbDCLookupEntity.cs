@@ -255,7 +255,7 @@ namespace DM2WebDB.DownloadCenter
         /// Gets the UserInfo details for the download center admin 
         /// </summary>
         /// <returns>UserInfo object for the download center admin</returns>
-        public UserInfo GetDownloadCenterAdmin()
+        public DM2ContentIndexingDataContract.UserInfo GetDownloadCenterAdmin()
         {
             DM2WebDB.DorneNia.DownloadCenter.csDataSource dcDataSource = new DM2WebDB.DorneNia.DownloadCenter.csDataSource();
             return dcDataSource.GetDownloadCenterAdmin();

@@ -1,7 +1,6 @@
 using System;
 using System.Data;
 using System.Data.SqlClient;
-using CVMInternalComm;
 using DM2ContentIndexingMsg;
 using DM2WebDB.DorneNia;
 using DM2WebLib;

@@ -4,7 +4,6 @@ using System.Data.SqlClient;
 using DM2WebLib.Utils;
 using DM2WebLib;
 
-using dm2server;
 
 namespace DM2WebDB.SQL2005
 {

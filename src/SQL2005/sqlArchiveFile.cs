@@ -5,7 +5,6 @@ using System.Data.SqlClient;
 using DM2WebLib;
 using DM2WebLib.Utils;
 
-using dm2server;
 
 namespace DM2WebDB.SQL2005
 {

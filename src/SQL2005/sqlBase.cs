@@ -7,9 +7,7 @@ using System.Data.SqlClient;
 using DM2WebLib;
 using DM2WebLib.Utils;
 
-using CVMInternalComm;
 
-using dm2server;
 
 namespace DM2WebDB.SQL2005
 {

@@ -10,7 +10,6 @@ using DM2ContentIndexingDataContract;
 using System.Linq;
 using DM2WebLib;
 using DM2WebLib.Utils;
-using DM2WebDBMSSQL2005;
 using System.Xml.Linq;
 
 namespace DM2WebDB.SQL2005 {
@@ -591,7 +590,7 @@ namespace DM2WebDB.SQL2005 {
                             //and reset the RestoreJobId ,restorestatus
                             result[dmResultSet.Columns.DestinationPath.ToString()] = "";
                             result[dmResultSet.Columns.RestoreJobID.ToString()] = 0;
-                            result[dmResultSet.Columns.RestoreStatus.ToString()] = (int)dmResultSet.ERestoreStatus.NOT_RESTORED;
+                            result[dmResultSet.Columns.RestoreStatus.ToString()] = (int)dmResultSet.ERestoreStatus.Not_submitted;
                             evLog.DebugLvl(strFuncName, 2 , "File [{0}] doesnot exists,its Resultsetid [{1}]", destPath , resultId);
                         }
                     }
@@ -1308,7 +1307,7 @@ namespace DM2WebDB.SQL2005 {
 
                                     if (requestItem != null && requestItem.result != null)
                                     {
-                                        requestItem.result.metaData = new DM2ContentIndexingMsg.GResultItemMetaData();
+                                        requestItem.result.metaData = new DM2ContentIndexingDataContract.GResultItemMetaData();
                                         if (row["ContainerId"] != DBNull.Value) requestItem.containerInfo.containerGuid = Convert.ToString(row["ContainerId"]);
                                         if (row["ResultSetId"] != DBNull.Value) requestItem.result.ResultItemID = Convert.ToString(row["ResultSetId"]);
                                         if (row["ContainerList"] != DBNull.Value) requestItem.result.metaData.containerIdList = Convert.ToString(row["ContainerList"]);
@@ -1327,9 +1326,9 @@ namespace DM2WebDB.SQL2005 {
                                                 strComment = Convert.ToString(row["Comment"]);
                                                 if (strComment != null && strComment.IndexOf("DM2ContentIndexing_GetAnnotationResp") > -1)
                                                 {
-                                                    object dataObj = new DM2ContentIndexingMsg.GetAnnotationResp();
+                                                    object dataObj = new DM2ContentIndexingDataContract.GetAnnotationResp();
                                                     XmlManagedMsg.XMLDecoder.ReadXml(strComment, dataObj);
-                                                    DM2ContentIndexingMsg.GetAnnotationResp ga = (DM2ContentIndexingMsg.GetAnnotationResp)dataObj;
+                                                    DM2ContentIndexingDataContract.GetAnnotationResp ga = (DM2ContentIndexingDataContract.GetAnnotationResp)dataObj;
                                                     if (ga != null && ga.comments != null)
                                                     {
                                                         requestItem.result.metaData.comments = ga.comments;

@@ -6,10 +6,8 @@ using System.Collections.Generic;
 using System.IO;
 using System.Xml;
 using System.Text;
-using CVXmlManagedMsg;
 
 using DM2WebLib.Utils;
-using CVXmlManagedMsg.core;
 
 namespace DM2WebDB.SQL2005
 {
@@ -93,7 +91,7 @@ namespace DM2WebDB.SQL2005
                 cmd.Parameters.AddWithValue("@i_Operation", (int)operation);
                 cmd.Parameters.AddWithValue("@i_TagGUIDList", TagXML);
                 // A null connection lets doCommand choose the connection.
-                this.doCommand(cmd, null);
+                doCommand(cmd, null);
             }
             catch (Exception e)
             {
@@ -179,7 +177,7 @@ namespace DM2WebDB.SQL2005
                 cmd.Parameters.AddWithValue("@i_SelALLFlag", isSelectAll ? 1 : 0);
                 cmd.Parameters.AddWithValue("@i_DataFilePath", dataFilePath);
                 cmd.Parameters.AddWithValue("@i_ForceSync", forceSync ? 1 : 0);
-                DataTable dtResults = this.doSelectCommand(cmd);
+                DataTable dtResults = doSelectCommand(cmd);
                 // An empty or missing result set counts as failure, so the procedure must always
                 // return a status row.
                 if (dtResults != null && dtResults.Rows != null && dtResults.Rows.Count > 0)
@@ -262,7 +260,7 @@ namespace DM2WebDB.SQL2005
                 cmd.CommandType = CommandType.StoredProcedure;
                 cmd.Parameters.AddWithValue("@i_UniqueID", uniqueID);
                 cmd.Parameters.AddWithValue("@i_itemsInBatch", 500);
-                dt = this.doSelectCommand(cmd);
+                dt = doSelectCommand(cmd);
                 // Zero rows is a success here, meaning no items are left, unlike the other sync
                 // methods. dt is still assigned even when the method returns false.
                 if (dt != null && dt.Rows != null)
@@ -352,7 +350,7 @@ namespace DM2WebDB.SQL2005
                 cmd.CommandType = CommandType.StoredProcedure;
                 cmd.Parameters.AddWithValue("@i_UniqueID", uniqueID);
                 cmd.Parameters.AddWithValue("@i_JobID", jobId);
-                dtResults = this.doSelectCommand(cmd);
+                dtResults = doSelectCommand(cmd);
                 if (dtResults != null && dtResults.Rows != null && dtResults.Rows.Count > 0)
                 {
                     // The ErrorCode column name is read from Columns_UpdateSyncWithCIServerFlag,
@@ -431,7 +429,7 @@ namespace DM2WebDB.SQL2005
                 SqlCommand cmd = new SqlCommand("sp_dm2_UpdateSyncWithCIServerFlag");
                 cmd.CommandType = CommandType.StoredProcedure;
                 cmd.Parameters.AddWithValue("@i_JobID", jobID);
-                dtResults = this.doSelectCommand(cmd);
+                dtResults = doSelectCommand(cmd);
                 if (dtResults != null && dtResults.Rows != null && dtResults.Rows.Count > 0)
                 {
                     int errCode = Convert.ToInt32(dtResults.Rows[0][dmTagging.Columns_UpdateSyncWithCIServerFlag.ErrorCode.ToString()]);

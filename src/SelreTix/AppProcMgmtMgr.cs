@@ -339,7 +339,7 @@ namespace DM2WebDB
         {
             // Runs once per process, on first use of connectionMap; DBList stays null if the
             // procedure returns no rows, and then GetDBConnectionString always returns null.
-            DataTable dt = sqlBase.execStoredProcWithNoArgs("exec sp_dm2_GetConnectionConfig ");
+            DataTable dt = sqlBase.execStoredProcWithNoArgs("sp_dm2_GetConnectionConfig");
             if (dt != null && dt.Rows.Count > 0)
             {
                 foreach (DataRow dr in dt.Rows)

@@ -1,6 +1,5 @@
 using DbDorneNia = DM2WebDB.DorneNia;
 using System;
-using AppMsg = @APIMSG;
 
 namespace DM2WebDB.SoftwareStore
 {

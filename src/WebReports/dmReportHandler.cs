@@ -770,7 +770,7 @@ namespace DM2WebDB.WebReports
             AppMsg.GenericResp objGenericResp = new AppMsg.GenericResp();
             try
             {
-                objGenericResp = DorneNia.GetMsgObjectFromStoredProc<AppMsg.GenericResp>("wr_DeleteEDiscoveryTask", userId, taskId);
+                objGenericResp = DBLayer.DorneNia.GetMsgObjectFromStoredProc<AppMsg.GenericResp>("wr_DeleteEDiscoveryTask", userId, taskId);
             }
             catch (Exception ex)
             {

@@ -1,5 +1,4 @@
 using System.Data.Common;
-using CVAppMessages;
 using DM2ContentIndexingDataContract;
 using DM2ContentIndexingMsg;
 
@@ -17,7 +16,7 @@ namespace DM2WebDB.dmInterface
         /// <summary>
         /// Checks access of the given kind for one user on one container.
         /// </summary>
-        bool checkContainerAcces(string userGuid, int containerId, int entityType, CVGuiMsg.dmContainer.Container_Access accessType);
+        bool checkContainerAcces(string userGuid, int containerId, int entityType, dmContainer.Container_Access accessType);
         object getSharedUserAndGroupsOnEntity(object req);
         object setSharedUserAndGroupsOnEntity(object req);
         object getUserAndUserGroupsForSharing(object req, SiteMode mode);

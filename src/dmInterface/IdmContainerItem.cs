@@ -8,7 +8,7 @@ namespace DM2WebDB.dmInterface
         /// <summary>
         /// Counts are restricted by restore status or by the email/file flags.
         /// </summary>
-        int GetRestoreBinItemCount(string restoreBinID, CVAppMessages.dmResultSet.ERestoreStatus restoreStatus);
+        int GetRestoreBinItemCount(string restoreBinID, dmResultSet.ERestoreStatus restoreStatus);
         int GetRestoreBinItemCount(string restoreBinID, bool fetchEmailsFlag, bool fetchFilesFlag);
 
         /// <summary>
@@ -33,7 +33,7 @@ namespace DM2WebDB.dmInterface
         /// <summary>
         /// Results come back on getItemsObj; the bool reports success.
         /// </summary>
-        bool GetResultSetWithGrouping(CVAppMessages.dmResultSet.GetItems getItemsObj);
+        bool GetResultSetWithGrouping(dmResultSet.GetItems getItemsObj);
 
         DataTable SelectNonRestoredItemsByContainerId(string containerId);
 

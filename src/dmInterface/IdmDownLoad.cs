@@ -34,7 +34,7 @@ namespace DM2WebDB.dmInterface
         // Returns:
         //     datatable of the items
         DataTable GetDownLoadItemsByArchiveStatus(string downloadID, int startIndex, int itemsOnPage, int status, string orderByClause, string userGuid,  out int totalCount);
-        int GetDownLoadItemsCount(string downloadID, CVAppMessages.dmResultSet.ERestoreStatus status);
+        int GetDownLoadItemsCount(string downloadID, dmResultSet.ERestoreStatus status);
         /// <summary>
         /// A null downloadNamesFilter applies no name filter; exactMatch switches from partial to
         /// full name match.

@@ -2,7 +2,6 @@ using System;
 using System.Data;
 using System.Collections;
 
-using CVAppMessages;
 
 namespace DM2WebDB.dmInterface
 {

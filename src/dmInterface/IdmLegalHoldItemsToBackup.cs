@@ -1,4 +1,5 @@
 using System.Data;
+using DM2ContentIndexingMsg;
 
 namespace DM2WebDB.dmInterface
 {
@@ -33,7 +34,7 @@ namespace DM2WebDB.dmInterface
         /// <summary>
         /// Results come back on getItemsObj; the bool reports success.
         /// </summary>
-        bool GetLegalHoldItemsWithGrouping(CVAppMessages.dmResultSet.GetItems getItemsObj);
+        bool GetLegalHoldItemsWithGrouping(dmResultSet.GetItems getItemsObj);
 
 
         // pruning lh items

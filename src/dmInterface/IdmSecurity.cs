@@ -1,4 +1,3 @@
-using CVAppMessages;
 using DM2ContentIndexingDataContract;
 using DM2ContentIndexingMsg;
 

@@ -5,14 +5,12 @@ using System.Data;
 
 using AppMsg;
 
-using DbHelper;
+using static DM2WebDB.DbHelper;
 
 using DM2ContentIndexingMsg;
 
 using DM2WebLib;
 using DM2WebLib.CustomGen;
-using DM2WebLib.CustomGen.Interfaces;
-using DM2WebLib.IDA;
 using DM2WebLib.Utils;
 
 using Xml = XmlManagedMsg;

@@ -5,19 +5,15 @@ using System.Linq;
 using System.Security.Cryptography;
 
 using AppMsg;
-using cvSessionCache;
-using DbHelper;
+using static DM2WebDB.DbHelper;
 using DM2ContentIndexingMsg;
 using DM2WebDB.DorneNia.sea;
 using DM2WebLib;
 using DM2WebLib.CustomGen;
 using DM2WebLib.Utils;
-using CvC2CWrapper;
 using CvEntitiesMsg;
 using DM2WebLib.DM2Cache;
-using ic.Q3Decryptor;
 using TMMsgMsg;
-using DM2WebLib.SEA;
 using static DM2WebDB.DorneNia.sea.csDatasourceHandler;
 using static DM2ContentIndexingMsg.ContentIndexingConstants;
 

@@ -1,17 +1,10 @@
 using System;
 using System.Collections.Generic;
-using AppMsg = CVXmlManagedMsgCore.AppMsgCore;
-using ApiMsg = CVXmlManagedMsgCore.ApiMsgCore;
 using DM2WebDB.DorneNia.sea;
 using DM2WebLib;
 using DM2WebLib.Utils;
 using DM2WebLib.DM2Cache;
 
-using CvEntitiesMsg = CVXmlManagedMsgCore.CVEntitiesMsgCore;
-using DM2ContentIndexingMsg = CVXmlManagedMsgCore.DM2ContentIndexingMsgCore;
-using DM2ContentIndexingDataContract = CVIMWSDataContractCore.ContentIndexingDataContractCore;
-using IdaMsg = CVXmlManagedMsgCore.IdaMsgCore;
-using TMMsgMsg = CVXmlManagedMsgCore.TMMsgMsgCore;
 
 namespace DM2WebDB.sea {
 		public class dbEdiscovery
@@ -319,14 +312,14 @@ namespace DM2WebDB.sea {
 				return new csEdiscovery().getGDPRSummary(req);
 			}
 
-			public DM2ContentIndexingDataContract.IndexServerNodeDiskResp GetIndexServerNodeStats(int userid, bool fetchStatsByRole, int indexServerClientId)
+			public DM2ContentIndexingMsg.IndexServerNodeDiskResp GetIndexServerNodeStats(int userid, bool fetchStatsByRole, int indexServerClientId)
 			{
-				DM2ContentIndexingDataContract.IndexServerNodeDiskResp result = new csEdiscovery().GetIndexServerNodeStats(userid, fetchStatsByRole, indexServerClientId);
+				DM2ContentIndexingMsg.IndexServerNodeDiskResp result = new csEdiscovery().GetIndexServerNodeStats(userid, fetchStatsByRole, indexServerClientId);
 
 				// A null result is swapped for an empty response, so callers never get null.
 				if (result == null)
 				{
-					result = new DM2ContentIndexingDataContract.IndexServerNodeDiskResp();
+					result = new DM2ContentIndexingMsg.IndexServerNodeDiskResp();
 				}
 
 				return result;

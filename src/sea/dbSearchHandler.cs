@@ -5,8 +5,6 @@ using DM2WebDB.DorneNia.sea;
 using DM2WebLib;
 using DM2WebLib.Utils;
 using DM2WebLib.DM2Cache;
-using CvEntitiesMsg = CVXmlManagedMsgCore.CVEntitiesMsgCore;
-using DM2ContentIndexingMsg = CVXmlManagedMsgCore.DM2ContentIndexingMsgCore;
 
 namespace DM2WebDB.sea {
 		/// <summary>

@@ -1,8 +1,7 @@
 using AppMsg;
-using cvJwt;
 using SelreTix;
 using DM2ContentIndexingDataContract;
-using DM2Messaging;
+using DM2ContentIndexingMsg;
 using DM2WebLib;
 using DM2WebLib.Utils;
 using System;

@@ -14,6 +14,9 @@ namespace DM2WebDB.DorneNia.DownloadCenter
     internal class csDataSource : DM2WebDB.DorneNia.csBase
     {
         private static readonly string DOWNLOAD_CENTER_FULL_IMPORT_NEEDED = "DOWNLOAD_CENTER_FULL_IMPORT_NEEDED";
+        private const int TRACE_MINIMAL_INFO = 1;
+        private const int TRACE_DETAILED_INFO = 5;
+        private const int TRACE_VERBOSE = 10;
 
         /// <summary>
         /// Always returns an object. Errors appear in errorDetail: 10063 when the select throws,
@@ -707,18 +710,18 @@ namespace DM2WebDB.DorneNia.DownloadCenter
         /// when several qualify. Returns null when none qualify. Database errors are not caught
         /// here.
         /// </summary>
-        internal UserInfo GetDownloadCenterAdmin()
+        internal DM2ContentIndexingDataContract.UserInfo GetDownloadCenterAdmin()
         {
             string strSyntax = @"select TOP 1 B.id, B.login,B.password from UMUserCredentials A join UMUsers B ON A.userId = B.id where ((A.capabilities & CAST(POWER(2.0, (select id from UMCapability where name = 'Download Center Management')) AS BIGINT)) > 0 )";
 
-            UserInfo userInfo = null;
+            DM2ContentIndexingDataContract.UserInfo userInfo = null;
             using (SqlCommand sqlCommandSelect = new SqlCommand(strSyntax))
             {
                 DataTable dt = doSelectCommand(sqlCommandSelect);
 
                 if (dt != null && dt.Rows.Count > 0)
                 {
-                    userInfo = new UserInfo();
+                    userInfo = new DM2ContentIndexingDataContract.UserInfo();
                     userInfo.userEntity = new UserEntity();
                     Int32 userId = 0;
                     // A non-numeric id leaves userId at 0 rather than throwing.

@@ -8,14 +8,7 @@ using System.Xml;
 using System.Xml.Serialization;
 using XmlManagedMsg; 
 using TMMsgBaseMsg = XmlManagedMsg; 
-using ApiMsg = ApiContracts.ApiEntities; 
-using CvEntitiesMsg = DorneNiaeEntities_Messaging;
-using AppMsg = AppMsgV2; 
-using TMMsgMsg = TMMsg_V2; 
 using DM2WebLib; 
-using DM2CollabNamespace = DM2WebLib.collaboration;
-using XmlManagedMsgWebReport;
-using DM2ContentIndexingMsg = DM2ContentIndexingDataContract;
 using System.Linq;
 using DM2WebLib.Utils;
 

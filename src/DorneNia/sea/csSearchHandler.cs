@@ -2,6 +2,7 @@ using System;
 using System.Data.SqlClient;
 using System.Text;
 using DM2ContentIndexingMsg;
+using DM2WebLib;
 using DM2WebLib.Utils;
 using System.Data;
 using static DM2WebDB.sea.dbSearchHandler;
@@ -190,11 +191,11 @@ namespace DM2WebDB.DorneNia.sea
 
             string apiName = "isDefaultHandlerExists";
 
-            // The flag test requires every bit of IsDefaultHandler to be set in Attribute, and
-            // only Active views count; the enum values are inlined as constants while the data
-            // source ID stays a parameter.
+            // The flag test requires the DEFAULT bit to be set in Attribute, and only handler
+            // rows count; the enum values are inlined as constants while the data source ID stays
+            // a parameter.
             SqlCommand cmdSearchViewIdCheck = new SqlCommand(
-                $"SELECT TOP 1 (SearchViewId) FROM SESearchView WITH (NOLOCK) WHERE DataSourceId = @i_datasourceId AND (Attribute & {(int)SESearchViewAttribute.IsDefaultHandler} ) = {(int)SESearchViewAttribute.IsDefaultHandler} AND Status = {(int)SESearchViewStatusTypes.Active}");
+                $"SELECT TOP 1 (SearchViewId) FROM SESearchView WITH (NOLOCK) WHERE DataSourceId = @i_datasourceId AND (Attribute & {(int)SESearchViewAttribute.DEFAULT} ) = {(int)SESearchViewAttribute.DEFAULT} AND Status = {(int)SESearchViewStatusTypes.Handler}");
             cmdSearchViewIdCheck.CommandType = CommandType.Text;
             cmdSearchViewIdCheck.Parameters.AddWithValue("@i_datasourceId", datasourceId);
 
@@ -228,7 +229,7 @@ namespace DM2WebDB.DorneNia.sea
             string apiName = "IsHandlerExists";
             // The name is passed as a parameter, never spliced into the text; only enum constants
             // are inlined.
-            SqlCommand cmdSearchViewIdCheck = new SqlCommand($"SELECT TOP 1 (SearchViewId) FROM SESearchView WITH (NOLOCK) WHERE DataSourceId = @i_datasourceId AND SearchViewName = @i_handlerName AND (Attribute & {(int)SESearchViewAttribute.IsCustomizedHandler} ) = {(int)SESearchViewAttribute.IsCustomizedHandler} AND Status = {(int)SESearchViewStatusTypes.Active}");
+            SqlCommand cmdSearchViewIdCheck = new SqlCommand($"SELECT TOP 1 (SearchViewId) FROM SESearchView WITH (NOLOCK) WHERE DataSourceId = @i_datasourceId AND SearchViewName = @i_handlerName AND (Attribute & {(int)SESearchViewAttribute.NONE} ) = {(int)SESearchViewAttribute.NONE} AND Status = {(int)SESearchViewStatusTypes.Handler}");
             cmdSearchViewIdCheck.CommandType = CommandType.Text;
             cmdSearchViewIdCheck.Parameters.AddWithValue("@i_datasourceId", datasourceId);
             cmdSearchViewIdCheck.Parameters.AddWithValue("@i_handlerName", handlerName);

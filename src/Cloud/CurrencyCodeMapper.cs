@@ -36,7 +36,7 @@ namespace DM2WebDB.Cloud
         {
             SymbolsByCode = new Dictionary<string, string>();
 
-            foreach (var ri in CultureInfo.GetCultures(CultureTypes.SpecificCultures).Select(x => new RegionInfo(x.LCID)))
+            foreach (var ri in CultureInfo.GetCultures(CultureTypes.SpecificCultures).Select(x => new RegionInfo(x.Name)))
             {
 
                 // Many regions share a currency, so the first culture found for a code sets its

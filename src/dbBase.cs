@@ -119,11 +119,11 @@ namespace DM2WebDB
             string outputString = string.Empty;
 			using (SqlConnection localConn = new SqlConnection(getConnectionString()))
             {
-				localConn.Open();
                 // The caller's command is rebound to this method's connection. Any connection it
-                // carried before is replaced.
+                // carried before is replaced. The command is logged before the connection opens.
                 command.Connection = localConn;
                 GetSQLString(command, "dbBase::readXMLFromCommand", debug);
+				localConn.Open();
 
 				while (!returnValue) 
 				{
@@ -232,13 +232,13 @@ namespace DM2WebDB
             object retValue = null;
             using (SqlConnection localConn = new SqlConnection(getConnectionString()))
             {
-                localConn.Open();
                 cmd.Connection = localConn;
                 
                 if(performLogging)
                 {
                     GetSQLString(cmd, function, debug);
                 }
+                localConn.Open();
                 while (!returnValue)
                 {
                     try
@@ -1147,7 +1147,6 @@ namespace DM2WebDB
             SqlConnection localSqlConn;
 
             localSqlConn = new SqlConnection(connectionString);
-            localSqlConn.Open();
             cmd.Connection = localSqlConn;
             // SQL Vul 15731374991 Mitigation Starts
             cmd.CommandTimeout = 600;
@@ -1158,6 +1157,7 @@ namespace DM2WebDB
             {
                 GetSQLString(cmd, function, debug);
             }
+            localSqlConn.Open();
             try
             {
                 reader.Reader = cmd.ExecuteReader();

@@ -275,14 +275,9 @@ namespace AppMsg
         public CommonMsg.OperationType operation { get; set; }
     }
 
-    public partial class DCSubCategory
+    public partial class DCSubCategory : AppMsg.DCLookupEntity
     {
-        public int attribute { get; set; }
-        public int id { get; set; }
-        public string name { get; set; }
-        public string description { get; set; }
         public string categoryId { get; set; }
-        public AppMsg.GenericResp errorDetail { get; set; }
     }
 
     public enum EdgeSystemDriveTypes

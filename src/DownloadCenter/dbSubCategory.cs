@@ -37,9 +37,8 @@ namespace DM2WebDB.DownloadCenter
                         subCategory.attribute = DCEntityAttrib.NEW;
                     }
 
-                    // This binds to the public Save(DCSubCategory) overload, not to the protected
-                    // virtual Save(object), so the base version that always reports true is not
-                    // used here.
+                    // This binds to the public Save(DCSubCategory) overload; SaveLookupEntities
+                    // reaches the same save through the Save(object) override below.
                     bool saveStatus = Save(subCategory);
                     errorCounter = (saveStatus) ? errorCounter : errorCounter + 1;
                     response.subCategories.Add(subCategory);
@@ -52,6 +51,15 @@ namespace DM2WebDB.DownloadCenter
             }
 
             return response;
+        }
+
+        /// <summary>
+        /// The save SaveLookupEntities calls for a SubCategory entity; an entity that is not a
+        /// DCSubCategory arrives as null and counts as a failure.
+        /// </summary>
+        protected override bool Save(object entityToSave)
+        {
+            return Save(entityToSave as DCSubCategory);
         }
 
         /// <summary>

@@ -782,6 +782,7 @@ select value as FullImportNeeded from GXGlobalParam WITH(NOLOCK) where name = @p
                         if (!Boolean.TryParse(dt.Rows[0][0].ToString(), out isFullImportNeeded))
                         {
                             trace.DebugLvl("csDataSource::IsDCFullImportNeededPostUpgrade", TRACE_MINIMAL_INFO, "Could not parse property [{0}] value [{1}], client will perform full import for safety", DOWNLOAD_CENTER_FULL_IMPORT_NEEDED, dt.Rows[0][0].ToString());
+                            isFullImportNeeded = true;
                         }
                     }
                 }

@@ -1,0 +1,55 @@
+using System;
+using AppMsg;
+using DM2ContentIndexingDataContract;
+using DM2WebDB.CvEvents;
+using Xunit;
+
+namespace DM2WebDB.Tests
+{
+    public class Issue9EventTests
+    {
+        private static CvEventReq Request(string guid, int eventId, string title)
+        {
+            CvEventReq req = new CvEventReq { userInformation = new UserInfo { userGuid = guid } };
+            req.events.Add(new CvEvent { eventID = eventId, eventTitle = title });
+            return req;
+        }
+
+        [Fact]
+        public void SaveEventSendsTheEventAsXmlAndReportsTheDatabaseError()
+        {
+            string guid = Guid.NewGuid().ToString("N");
+            CvEventResp resp = null;
+            string log = TestLog.During(() => resp = new dmCvEvent().SaveEvent(Request(guid, 0, "Launch " + guid)));
+            Assert.Equal((int)CvEventErrorCodes.UNEXPECTED_DB_ERROR, Assert.Single(resp.errorDetail.errList).errorCode);
+            Assert.Empty(resp.events);
+            Assert.Contains("Executing [sp_dm2_cve_SaveEvent] with @i_EventXML:[<App_CvEvent>", log);
+            Assert.Contains("<eventTitle>Launch " + guid + "</eventTitle><eventID>0</eventID>", log);
+            Assert.Contains("@i_InviteMore:[False] , @i_userGUID:[" + guid + "]", log);
+        }
+
+        [Fact]
+        public void EditAndRespondSendTheRequestEventWithItsId()
+        {
+            string guid = Guid.NewGuid().ToString("N");
+            CvEventReq edit = Request(guid, 4242, "Edit " + guid);
+            edit.events.Add(new CvEvent { eventID = -1, eventTitle = "No id " + guid });
+            CvEventResp edited = null, responded = null;
+            string log = TestLog.During(() =>
+            {
+                edited = new dmCvEvent().EditEvent(edit);
+                responded = new dmCvEvent().RespondEvent(Request(guid, 77, "Respond " + guid));
+            });
+            // The event without an id is refused before any call; the edit's own failure is then
+            // replaced by that id error.
+            Assert.Equal((int)CvEventErrorCodes.MISSING_EVENT_ID, Assert.Single(edited.errorDetail.errList).errorCode);
+            Assert.Contains("Executing [sp_dm2_cve_SaveEvent] with @i_EventId:[4242] , @i_EventXML:[<App_CvEvent>", log);
+            Assert.Contains("<eventTitle>Edit " + guid + "</eventTitle><eventID>4242</eventID>", log);
+            Assert.DoesNotContain("No id " + guid + "</eventTitle>", log);
+            Assert.Equal((int)CvEventErrorCodes.UNEXPECTED_DB_ERROR, Assert.Single(responded.errorDetail.errList).errorCode);
+            Assert.Contains("Executing [sp_dm2_cve_RespondToEvent] with @i_EventXML:[<App_CvEvent>", log);
+            Assert.Contains("<eventTitle>Respond " + guid + "</eventTitle><eventID>77</eventID>", log);
+            Assert.Contains("@i_UserGUID:[" + guid + "]", log);
+        }
+    }
+}

@@ -1,7 +1,8 @@
 // Stand-in for the product's cache, DM2WebLib.DM2Cache.CacheImpl, which is not available here.
-// It keeps the entries in this process, per cache entity, with their expiry: an absolute expiry
-// in seconds, a sliding expiry in seconds (renewed by each read), or, when neither is given, the
-// entity's default lifetime.
+// It keeps the entries in this process with their expiry: an absolute expiry in seconds, a
+// sliding expiry in seconds (renewed by each read), or, when neither is given, the default
+// lifetime of the entry's cache entity. A key is one entry whatever cache entity it is read or
+// written with (the entity only sets the lifetime); a custom entity names a separate set of keys.
 using System;
 using System.Collections.Concurrent;
 
@@ -64,6 +65,8 @@ namespace DM2WebLib.DM2Cache
             }
         }
 
+        private const string Shared = "";
+
         private static string Key(string key, string entity)
         {
             return entity + "|" + key;
@@ -104,7 +107,7 @@ namespace DM2WebLib.DM2Cache
 
         public static object Get(string key, CacheEntity entity = CacheEntity.Default)
         {
-            return Read(key, entity.ToString());
+            return Read(key, Shared);
         }
 
         public static object Get(string key, string customEntity)
@@ -114,18 +117,18 @@ namespace DM2WebLib.DM2Cache
 
         public static void Add(string key, object value, CacheEntity entity = CacheEntity.Default)
         {
-            Put(key, entity.ToString(), value, DefaultLifetime(entity), TimeSpan.Zero);
+            Put(key, Shared, value, DefaultLifetime(entity), TimeSpan.Zero);
         }
 
         public static void AddWithExpiry(string key, object value, CacheEntity entity = CacheEntity.Default, int absoluteExpirySeconds = 0, int slidingExpirySeconds = 0)
         {
             TimeSpan absolute = absoluteExpirySeconds > 0 ? TimeSpan.FromSeconds(absoluteExpirySeconds) : DefaultLifetime(entity);
-            Put(key, entity.ToString(), value, absolute, TimeSpan.FromSeconds(Math.Max(0, slidingExpirySeconds)));
+            Put(key, Shared, value, absolute, TimeSpan.FromSeconds(Math.Max(0, slidingExpirySeconds)));
         }
 
         public static void AddWithNoExpiration(string key, object value)
         {
-            Put(key, CacheEntity.Default.ToString(), value, TimeSpan.MaxValue, TimeSpan.Zero);
+            Put(key, Shared, value, TimeSpan.MaxValue, TimeSpan.Zero);
         }
 
         public static void AddToCustomEntity(string key, object value, string customEntity)
@@ -144,7 +147,7 @@ namespace DM2WebLib.DM2Cache
             Entry removed;
             if (key != null)
             {
-                entries.TryRemove(Key(key, entity.ToString()), out removed);
+                entries.TryRemove(Key(key, Shared), out removed);
             }
         }
     }

@@ -821,7 +821,7 @@ namespace DM2WebDB.sea
             logger.DebugLvl(logMethod, 5, $"userid: [{userId}], " +
                 $"projectIds: [{projectIdString}]");
             DataTable resultTable = new csDatasourceHandler()
-                .GetEdiscoveryDatasources(userId, string.Join(",", projectIdString), out int errorCode,
+                .GetEdiscoveryDatasourcesFromProjects(userId, string.Join(",", projectIdString), out int errorCode,
                 out string errorMsg);
             logger.DebugLvl(logMethod, 5, $"Errorcode: {errorCode}, ErrorMessage: [{errorMsg}]");
             if(errorCode!=default(int))

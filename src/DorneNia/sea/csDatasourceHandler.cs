@@ -642,9 +642,7 @@ namespace DM2WebDB.DorneNia.sea
             // Unset filters fall back to the procedure's defaults.
             if (datasourceId > 0)
             {
-                // The parameter name "@i_datasourceId " ends in a space. The procedure has to
-                // resolve that exact name, so keep it unchanged unless the procedure changes too.
-                cmd.Parameters.AddWithValue("@i_datasourceId ", datasourceId);
+                cmd.Parameters.AddWithValue("@i_datasourceId", datasourceId);
             }
             if ((datasourceIds != null) && (datasourceIds.Count > 0))
             {

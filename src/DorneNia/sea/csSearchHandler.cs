@@ -222,8 +222,7 @@ namespace DM2WebDB.DorneNia.sea
         /// <returns>True if handler with given name exists. Else false</returns>
         internal bool IsHandlerExists(int datasourceId, string handlerName, ref int searchViewId)
         {
-            // True means an active customized handler with this exact name exists for the data
-            // source.
+            // True means a handler with this exact name exists for the data source.
             bool createSearchView = false;
             searchViewId = 0;
             string apiName = "IsHandlerExists";

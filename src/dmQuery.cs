@@ -70,10 +70,8 @@ namespace DM2WebDB
         public dmQuery():base()
         {
             this[Columns.QueryID.ToString()] = Guid.NewGuid().ToString();
-            // "hh" is the 12-hour clock with no AM/PM marker, so 13:05 and 01:05 are written the
-            // same way.
-            this[Columns.CreateTime.ToString()] = DateTime.Now.ToString("yyyy-MM-dd hh:mm:ss");
-            this[Columns.CommentsTime.ToString()] = DateTime.Now.ToString("yyyy-MM-dd hh:mm:ss");
+            this[Columns.CreateTime.ToString()] = DateTime.Now.ToString("yyyy-MM-dd HH:mm:ss");
+            this[Columns.CommentsTime.ToString()] = DateTime.Now.ToString("yyyy-MM-dd HH:mm:ss");
             this[Columns.QuerySummary.ToString()] = "";
         }
         public dmQuery(dbBase v):this()

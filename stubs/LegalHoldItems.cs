@@ -39,7 +39,9 @@ namespace DM2ContentIndexingMsg
 
     public partial class LegalHoldItemToBackup
     {
-        private static readonly string[] columns = { "ItemPointer", "JobId", "CommCellId", "CompPolicyID", "LegalHoldName", "ContainerXML", "StateXML", "TagsXML" };
+        // The columns of the #LHItemsToBackup temp table (dmLegalHoldItemsToBackup.LHItemsToBackupColumns).
+        private static readonly string[] columns = { "JobID", "CommCellID", "CompPolicyID", "ContainerID", "ResultSetID", "OriginalPath", "BackupPath", "MetaDataXML",
+                                                     "AppType", "FileSizeKB", "ModifiedTime", "OriginalFullPath", "ClientID", "OwnerField", "FromField", "FolderPath" };
 
         public int JobId { get; set; }
 
@@ -51,14 +53,38 @@ namespace DM2ContentIndexingMsg
 
         public string ContainerXML { get; set; }
 
+        public string ContainerID { get; set; }
+
+        public string ResultSetID { get; set; }
+
+        public string OriginalPath { get; set; }
+
+        public int AppType { get; set; }
+
+        public long FileSizeKB { get; set; }
+
+        public int ModifiedTime { get; set; }
+
+        public string OriginalFullPath { get; set; }
+
+        public int ClientID { get; set; }
+
+        public string OwnerField { get; set; }
+
+        public string FromField { get; set; }
+
+        public string FolderPath { get; set; }
+
         /// <summary>
-        /// The item as one line of the bulk-insert list file, its fields joined by the delimiter
-        /// and the line ended by a newline; when a row is given, its columns of the same names are
-        /// filled too.
+        /// The item as one line of the bulk-insert list file: the #LHItemsToBackup columns joined by
+        /// the delimiter, the line ended by a newline. BackupPath is the item's number in the job
+        /// (the pointer) and MetaDataXML the hold's state and tags XML. When a row is given, its
+        /// columns of the same names are filled too.
         /// </summary>
         public string writeToFile(string stateXml, string tagsXml, string delimiter, int pointer, DataRow row)
         {
-            object[] values = { pointer, JobId, CommCellId, CompPolicyID, LegalHoldName, ContainerXML, stateXml, tagsXml };
+            object[] values = { JobId, CommCellId, CompPolicyID, ContainerID, ResultSetID, OriginalPath, pointer, (stateXml ?? string.Empty) + (tagsXml ?? string.Empty),
+                                AppType, FileSizeKB, ModifiedTime, OriginalFullPath, ClientID, OwnerField, FromField, FolderPath };
             if (row != null)
             {
                 for (int i = 0; i < columns.Length; i++)

@@ -631,9 +631,8 @@ namespace DM2WebDB.SQL2005
                     dtPaths = null;
                 }
 
-                // strCmd always holds the base SELECT here, so this test never skips the query;
-                // when neither list is given the command still has no text.
-                if (!string.IsNullOrEmpty(strCmd))
+                // The command has text only when one of the lists gave a where clause.
+                if (!string.IsNullOrEmpty(myCommand.CommandText))
                 {
                     dtPaths = doSelectCommand(myCommand);
                 }

@@ -609,9 +609,8 @@ namespace DM2WebDB.SQL2005
                 }
                 catch (Exception exception)
                 {
-                    // The exception is only logged, and returnVal keeps its starting value of
-                    // true, so a failed prune reports success.
                     evDebugDM2.logException("sqlLegalHoldItemsToBackup::Delete(1)", exception);
+                    returnVal = false;
                 }
             }
             else

@@ -2288,9 +2288,7 @@ namespace DM2WebDB
             if (usersNotInCache.Count > 0)
             {
                 csClient db = new csClient();
-                // The query covers all requested users, not only the ones missing from the cache.
-                // Users who were already cached can therefore appear twice in the returned list.
-                DataTable coreIdsFromCs = db.GetCoreIds(userGuids);
+                DataTable coreIdsFromCs = db.GetCoreIds(usersNotInCache);
                 var usersFromCs = new List<string>();
                 if (coreIdsFromCs != null && coreIdsFromCs.Rows != null && coreIdsFromCs.Rows.Count > 0)
                 {
@@ -2583,7 +2581,7 @@ namespace DM2WebDB
         {
             Tuple<int, bool> result = null;
             string key = $"SimOperatingSystemId_{clientId}";
-            object objValue = CacheImpl.Get(key);
+            object objValue = CacheImpl.Get(key, CacheImpl.CacheEntity.AppMgr);
 
             if (objValue != null)
             {
@@ -2651,7 +2649,7 @@ namespace DM2WebDB
         {
             int appType = 0;
             string key = $"ClientFSAgentAppType_{clientId}";
-            object objValue = CacheImpl.Get(key);
+            object objValue = CacheImpl.Get(key, CacheImpl.CacheEntity.SubClient);
 
             if (objValue != null)
             {
@@ -2682,7 +2680,7 @@ namespace DM2WebDB
             string className = "dmClient:: GetSubclientIdForUsrMBox";
             int subclientId = 0;
             string key = $"ClientUserMailboxSubclientId_{clientId}";
-            object objValue = CacheImpl.Get(key);
+            object objValue = CacheImpl.Get(key, CacheImpl.CacheEntity.AppMgr);
 
             if (objValue != null)
             {
@@ -3035,7 +3033,7 @@ namespace DM2WebDB
                     throw new Exception($"Invalid backupset Id: [{backupSetId}]");
                 }
                 string key = $"BackupSetOffice365Cred_{backupSetId}";
-                object objValue = CacheImpl.Get(key);
+                object objValue = CacheImpl.Get(key, CacheImpl.CacheEntity.AppMgr);
                 if (objValue != null)
                 {
                     logger.DebugLvl(className, 10, $"Get values from cache. BackupsetId: [{backupSetId}]");

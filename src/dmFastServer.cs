@@ -515,7 +515,7 @@ namespace DM2WebDB
             DM2ContentIndexingMsg.CIServer server = null;
             object result = csFastServer.GetSharepointInfo(ClientId);
 
-            // Only a DataContract CIServer is returned; any other result type comes back as null.
+            // Only a CIServer is returned; any other result type comes back as null.
             if (result != null && result is DM2ContentIndexingMsg.CIServer)
             {
                 server = (DM2ContentIndexingMsg.CIServer)result;

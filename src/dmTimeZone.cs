@@ -37,7 +37,7 @@ namespace DM2WebDB
             TimeZoneList timeZoneListStruct = null;
             try
             {
-                object objectValue = DM2WebLib.DM2Cache.CacheImpl.Get("DorneNiaTimeZone");
+                object objectValue = DM2WebLib.DM2Cache.CacheImpl.Get("DorneNiaTimeZone", DM2WebLib.DM2Cache.CacheImpl.CacheEntity.DORNENIA_ENTITY);
                 if (objectValue != null)
                 {
                     timeZoneListStruct = objectValue as TimeZoneList;
@@ -63,7 +63,7 @@ namespace DM2WebDB
             }
             catch (Exception e)
             {
-                llLog.logException("dmWorkflow:GetWorkflowdetails", e);
+                llLog.logException("dmTimeZone:GetListOfTimeZones", e);
             }
             return timeZoneListStruct;
         }

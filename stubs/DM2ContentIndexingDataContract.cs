@@ -214,7 +214,7 @@ namespace DM2ContentIndexingDataContract
 
     public partial class TimeZoneList
     {
-        public List<DM2ContentIndexingDataContract.DM2TimeZone> timezones { get; set; } = new List<DM2ContentIndexingDataContract.DM2TimeZone>();
+        public List<DM2ContentIndexingDataContract.DM2TimeZone> timezones { get; set; }
         public int defaultTimeZone { get; set; }
     }
 

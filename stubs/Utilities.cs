@@ -300,10 +300,10 @@ namespace DM2WebLib.Utils
             }
         }
 
+        /// <summary>The value of the key; a key that is not there throws KeyNotFoundException.</summary>
         public TValue getByKey(TKey key)
         {
-            TValue value;
-            lock (byKey) { return byKey.TryGetValue(key, out value) ? value : default(TValue); }
+            lock (byKey) { return byKey[key]; }
         }
 
         public TKey getByValue(TValue value)

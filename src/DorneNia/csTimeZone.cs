@@ -57,8 +57,7 @@ namespace DM2WebDB.DorneNia
             }
             catch (Exception e)
             {
-                // The log tag names a different class and method.
-                logger.DebugLvl("csWorkflow::GetWorkFlowDetails", 5, "Error[{0}]", e.Message);
+                logger.DebugLvl("csTimeZone::GetListOfTimeZones", 5, "Error[{0}]", e.Message);
             }
 
             return listOfTimeZones;

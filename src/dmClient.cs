@@ -1644,7 +1644,7 @@ namespace DM2WebDB
         public bool IsHealthCareObjectStore(int subclientId)
         {
             string key = string.Format("IS_HEALTH_CARE_OBJECT_STORE_{0}", subclientId);
-            object objValue = CacheImpl.Get(key, CacheImpl.CacheEntity.SubClient);
+            object objValue = CacheImpl.Get(key);
             bool isHealthCareObjectStore = false;
             if (objValue != null && objValue is bool)
             {
@@ -2581,7 +2581,7 @@ namespace DM2WebDB
         {
             Tuple<int, bool> result = null;
             string key = $"SimOperatingSystemId_{clientId}";
-            object objValue = CacheImpl.Get(key, CacheImpl.CacheEntity.AppMgr);
+            object objValue = CacheImpl.Get(key);
 
             if (objValue != null)
             {
@@ -2649,7 +2649,7 @@ namespace DM2WebDB
         {
             int appType = 0;
             string key = $"ClientFSAgentAppType_{clientId}";
-            object objValue = CacheImpl.Get(key, CacheImpl.CacheEntity.SubClient);
+            object objValue = CacheImpl.Get(key);
 
             if (objValue != null)
             {
@@ -2680,7 +2680,7 @@ namespace DM2WebDB
             string className = "dmClient:: GetSubclientIdForUsrMBox";
             int subclientId = 0;
             string key = $"ClientUserMailboxSubclientId_{clientId}";
-            object objValue = CacheImpl.Get(key, CacheImpl.CacheEntity.AppMgr);
+            object objValue = CacheImpl.Get(key);
 
             if (objValue != null)
             {
@@ -3033,7 +3033,7 @@ namespace DM2WebDB
                     throw new Exception($"Invalid backupset Id: [{backupSetId}]");
                 }
                 string key = $"BackupSetOffice365Cred_{backupSetId}";
-                object objValue = CacheImpl.Get(key, CacheImpl.CacheEntity.AppMgr);
+                object objValue = CacheImpl.Get(key);
                 if (objValue != null)
                 {
                     logger.DebugLvl(className, 10, $"Get values from cache. BackupsetId: [{backupSetId}]");
@@ -3155,7 +3155,7 @@ namespace DM2WebDB
         {
             string key = $"BkpJobStartTime_{subclientId}_{endTime}";
             int startTimeInSec = 0;
-            object objValue = CacheImpl.Get(key, CacheImpl.CacheEntity.SubClient);
+            object objValue = CacheImpl.Get(key);
 
             // A cached start time of 0 counts as a miss, so a 0 from the database is written back
             // and queried again on every call.

@@ -37,7 +37,7 @@ namespace DM2WebDB
             TimeZoneList timeZoneListStruct = null;
             try
             {
-                object objectValue = DM2WebLib.DM2Cache.CacheImpl.Get("DorneNiaTimeZone", DM2WebLib.DM2Cache.CacheImpl.CacheEntity.DORNENIA_ENTITY);
+                object objectValue = DM2WebLib.DM2Cache.CacheImpl.Get("DorneNiaTimeZone");
                 if (objectValue != null)
                 {
                     timeZoneListStruct = objectValue as TimeZoneList;

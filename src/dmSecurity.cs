@@ -221,7 +221,7 @@ namespace DM2WebDB
             string companyNameInSamlResponse="")
         {
             return (new csSecurity(this)).IsValidAutoLoginUser(samlUserName, loginType, samlAppKey, localeId, 
-                                                               ref userId, ref username, ref userGuid, ref displayName, ref errorString, ref errorCode, 
+                                                               ref userId, ref username, ref displayName, ref userGuid, ref errorString, ref errorCode, 
                                                                companyNameInSamlResponse);
         }
 

@@ -50,6 +50,6 @@ namespace CVQSDKApiCsWrapper
 
     public enum SessionMgmt
     {
-        USER_OPERATION_LOGGED_OUT,
+        USER_OPERATION_LOGGED_OUT = 1,
     }
 }

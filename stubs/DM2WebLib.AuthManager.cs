@@ -9,7 +9,7 @@ namespace DM2WebLib.AuthManager
     {
         public enum CvBitMaskPermissions
         {
-            CV_EV_ANALYTICS_EDIT_OPS_EXPORT_PERMISSION,
+            CV_EV_ANALYTICS_EDIT_OPS_EXPORT_PERMISSION = 1,
             CV_EV_ANALYTICS_READ_PERMISSION,
             CV_EV_ANALYTICS_VIEW_AND_EDIT_OPS_PERMISSION,
             CV_EV_EDIT_PERMISSION,

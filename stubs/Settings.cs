@@ -253,7 +253,7 @@ namespace DM2WebLib
                 sessionId.Clear().Append(info.tokenInfo[0].sessionId);
                 return 0;
             }
-            catch (InvalidOperationException)
+            catch (Exception e) when (e is InvalidOperationException || e is System.Xml.XmlException)
             {
                 return 1;
             }

@@ -594,6 +594,7 @@ namespace DM2WebDB.DorneNia
             catch (Exception e)
             {
                 DebugX.Error(dbgHeader, String.Format("Failed to create session for user # {0} / username: {1}. Exception: {2}", userId, userName, e.ToString()));
+                return false;
             }
 
             return true;

@@ -254,12 +254,13 @@ namespace DM2ContentIndexingMsg
 
     public enum DM2EntityType
     {
-        ReviewSet,
-        QuerySet,
-        DownloadSet,
-        DM2_REVIEW_CONTAINER,
-        DM2_QUERY_CONTAINER,
-        DM2_EXPORT_CONTAINER,
+        None = 0,
+        ReviewSet = 9501,
+        QuerySet = 9502,
+        DownloadSet = 9503,
+        DM2_REVIEW_CONTAINER = ReviewSet,
+        DM2_QUERY_CONTAINER = QuerySet,
+        DM2_EXPORT_CONTAINER = DownloadSet,
     }
 
     public partial class DMItemInfo

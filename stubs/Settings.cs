@@ -136,7 +136,7 @@ namespace DM2WebLib
 
         public static int SessionCleanupTimeout
         {
-            get { return (int)GetNumber("SessionCleanupTimeout", 30); }
+            get { return (int)GetNumber("SessionCleanupTimeout", 300000); }
         }
 
         public static bool LogWebserverSessionInfo

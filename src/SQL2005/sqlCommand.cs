@@ -119,7 +119,7 @@ namespace DM2WebDB.SQL2005
             cmd.Parameters.Add(param2);
 
             //Create and set output parameter
-            SqlParameter param3 = new SqlParameter("@o_errorMessage", SqlDbType.NVarChar);
+            SqlParameter param3 = new SqlParameter("@o_errorMessage", SqlDbType.NVarChar, -1);
             param3.Value = string.Empty;
             param3.Direction = ParameterDirection.Output;
             cmd.Parameters.Add(param3);

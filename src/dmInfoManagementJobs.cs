@@ -104,8 +104,7 @@ namespace DM2WebDB
             // entry remains.
             if (string.IsNullOrWhiteSpace(hostName))
             {
-                // ToString runs before the null check, so a null setting throws here.
-                string commClientName = new dmSetting(this).GetSetting("CommClientName").ToString();
+                string commClientName = new dmSetting(this).GetSetting("CommClientName")?.ToString();
                 if (commClientName != null && commClientName != string.Empty)
                 {
                     hostName = DM2WebLib.dmConf.getWebServerHostName(commClientName);

@@ -101,8 +101,6 @@ namespace TMMsgMsg
     {
         OP_EDISCOVERY_DATASOURCE,
         COMPLIANCE_SEARCH,
-        JOB_ADMIN_TASK_WEBSERVER_MOSS_COMPLIANCE_DIRECTOR,
-        REFERENCE_JOB_ADMIN_TASK_WEBSERVER_MOSS_COMPLIANCE_DIRECTOR,
         kSubmitOOBRestore,
         kPowerRestoreTask,
         kINodeReferenceCopy,
@@ -110,8 +108,13 @@ namespace TMMsgMsg
         CVReferenceCopy,
         SEARCH,
         RESTORE,
-        RESTORE_COPYPRECEDENCE,
-        RESTORE_RESULT_PREVIEW,
+        // Other names of the operations above, as csBase.CreateTaskInfo reads them: a compliance
+        // director job is built as information management (or reference copy), and the restores
+        // submitted by dmSchedule as a search restore.
+        JOB_ADMIN_TASK_WEBSERVER_MOSS_COMPLIANCE_DIRECTOR = INFORMATION_MANAGEMENT,
+        REFERENCE_JOB_ADMIN_TASK_WEBSERVER_MOSS_COMPLIANCE_DIRECTOR = CVReferenceCopy,
+        RESTORE_COPYPRECEDENCE = SEARCH,
+        RESTORE_RESULT_PREVIEW = SEARCH,
     }
 
     public enum TaskType

@@ -550,12 +550,10 @@ namespace DM2WebDB.DorneNia
                     restoreOpts.destination.destPath.Add(powerRestoreReq.destPath);
                 }
 
+                restoreOpts.commonOptions = new RestoreCommonOptions();
                 if (powerRestoreReq.extendedOpts != null && powerRestoreReq.extendedOpts.Length > 0)
                 {
-                    // Common and server options are created only when extended options are
-                    // supplied. Later steps in this branch write to commonOptions, so with no
-                    // extended options they reach an unset object.
-                    restoreOpts.commonOptions = new RestoreCommonOptions();
+                    // Server options are created only when extended options are supplied.
                     options.serverOptions = new ServerOptions();
                     ServerOptions serverOpts = options.serverOptions;
 

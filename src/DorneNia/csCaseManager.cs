@@ -62,7 +62,7 @@ namespace DM2WebDB.DorneNia
 		internal DataTable determineCaseClientSharing(int caseId, string caseXML, out string caseName)
 		{
 			caseName = string.Empty;
-			var command = new SqlCommand("DM2DetermineCaseClientSharing");
+			var command = new SqlCommand("DM2DetermineCaseClientSharing") { CommandType = CommandType.StoredProcedure };
 			command.Parameters.AddWithValue("@i_CaseId", caseId);
 
       var newParam = new SqlParameter();
@@ -74,6 +74,9 @@ namespace DM2WebDB.DorneNia
       param_caseName.ParameterName = "@o_CaseName";
       param_caseName.Value = string.Empty;
       param_caseName.Direction = ParameterDirection.InputOutput;
+      param_caseName.Size = -1;
+      command.Parameters.Add(newParam);
+      command.Parameters.Add(param_caseName);
 
       var sharedClients =  doSelectCommand(command);
       if (param_caseName.Value != DBNull.Value)

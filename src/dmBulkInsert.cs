@@ -37,7 +37,7 @@ namespace DM2WebDB
 
                 if (_restorePathWithUserGUID == null)
                 {
-                    _restorePathWithUserGUID = dmConf.getRestoreFolderPath() + @"\" + _loggedInUserGUID;
+                    _restorePathWithUserGUID = Path.Combine(dmConf.getRestoreFolderPath(), _loggedInUserGUID);
                 }
 
                 if (_fileName == null)
@@ -144,7 +144,7 @@ namespace DM2WebDB
             {
                 if (_fileNameWithPath == null)
                 {
-                    _fileNameWithPath = dmConf.getRestoreFolderPath() + @"\" + _loggedInUserGUID + @"\" + _fileName;
+                    _fileNameWithPath = Path.Combine(dmConf.getRestoreFolderPath(), _loggedInUserGUID, _fileName);
                 } 
                 return _fileNameWithPath;
             }

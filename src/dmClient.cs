@@ -1644,7 +1644,7 @@ namespace DM2WebDB
         public bool IsHealthCareObjectStore(int subclientId)
         {
             string key = string.Format("IS_HEALTH_CARE_OBJECT_STORE_{0}", subclientId);
-            object objValue = CacheImpl.Get(key);
+            object objValue = CacheImpl.Get(key, CacheImpl.CacheEntity.SubClient);
             bool isHealthCareObjectStore = false;
             if (objValue != null && objValue is bool)
             {
@@ -3155,7 +3155,7 @@ namespace DM2WebDB
         {
             string key = $"BkpJobStartTime_{subclientId}_{endTime}";
             int startTimeInSec = 0;
-            object objValue = CacheImpl.Get(key);
+            object objValue = CacheImpl.Get(key, CacheImpl.CacheEntity.SubClient);
 
             // A cached start time of 0 counts as a miss, so a 0 from the database is written back
             // and queried again on every call.

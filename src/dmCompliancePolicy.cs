@@ -80,9 +80,6 @@ namespace DM2WebDB
                 {
                     LogUtil.getLogger().DebugLvl("dmQuery.migrateLegacyCompliancePolicyRequests", 2, "No legacy compliance policy requests found.", totalRecords);
                 }
-                // The offset advances even when rows were updated; if the query stops returning
-                // migrated rows, this step can skip unprocessed ones.
-                offset = offset + 10;
                 //2. Convert 8.3 Search Request to 9.0 Search Request
                 if (dt != null && dt.Rows.Count > 0)
                 {
@@ -118,12 +115,15 @@ namespace DM2WebDB
                             else
                             {
                                 ret = DM2WebLib.ProcessExitCode.WITH_ERRORS;
+                                offset++;
                                 LogUtil.getLogger().DebugLvl("dmQuery.migrateLegacyCompliancePolicyRequests", 4, "Updating Migrated Search Request to 9.0 format for Compliance Policy RecordId = [{0}] ha failed", recordId);
                             }
                         }
                         catch (Exception ex)
                         {
+                            // A failed request stays unmigrated and is stepped over on the next page.
                             ret = DM2WebLib.ProcessExitCode.WITH_ERRORS;
+                            offset++;
                             // Zero means the failure happened before the id was read, so there is
                             // no record to name.
                             if (recordId > 0)

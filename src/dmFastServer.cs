@@ -314,9 +314,7 @@ namespace DM2WebDB
         /// <returns>List of all eligible analytics servers</returns>
         public DataTable GetAnalyticsEngineOfSimPackageType(int simPackageId, string roleType = null, ContentIndexing_Target_App appType = default)
         {
-            // Cached per simPackageId only: roleType and appType are not in the key, so the first
-            // call's results are served for any later roleType or appType.
-            var key = $"CI_SERVER_WITH_SIM_PACKAGE_ID_{simPackageId}";
+            var key = $"CI_SERVER_WITH_SIM_PACKAGE_ID_{simPackageId}_{roleType}_{appType}";
             var cachedDataTable = CacheImpl.Get(key, CacheImpl.CacheEntity.QuickSearch) as DataTable;
 
             if (cachedDataTable == null)

@@ -99,11 +99,11 @@ namespace DM2WebDB
                 // backupItemsList[0] is read here, so an empty list throws. The exception is
                 // logged and false is returned. The hold name is cleaned of characters that are
                 // invalid in file names before it is used as a folder.
-                restoreBasePath = restoreBasePath + "\\LegalHold" + "\\" + FileOperation.RemoveInvalidFileNameCharacter(backupItemsList[0].LegalHoldName, dmSetting.GetReplaceCharforInvalidFileNameChar());
+                restoreBasePath = Path.Combine(restoreBasePath, "LegalHold", FileOperation.RemoveInvalidFileNameCharacter(backupItemsList[0].LegalHoldName, dmSetting.GetReplaceCharforInvalidFileNameChar()));
 
                 // The last segment becomes a file name under the job folder. Only its directory is
                 // used, because createLegalHoldItemsXMLFiles takes DirectoryName.
-                string strPath1 = restoreBasePath + @"\" + backupItemsList[0].JobId + @"\" + "LegalHoldItems";
+                string strPath1 = Path.Combine(restoreBasePath, backupItemsList[0].JobId.ToString(), "LegalHoldItems");
                 bool success = createLegalHoldItemsXMLFiles(strPath1, backupItemsList);
 
                 if (success == false)
@@ -113,7 +113,7 @@ namespace DM2WebDB
 
                 // insert into the DB request to the sql server using bulk insert method
                 string fileName = Guid.NewGuid().ToString() + ".txt";
-                string listFileName = filePath + @"\" + fileName;
+                string listFileName = Path.Combine(filePath, fileName);
                 TextFileWriter itemTxtWriterObj = null;
                 // The writer comes back through ref so it can be deleted on every path, including
                 // when the bulk insert fails.

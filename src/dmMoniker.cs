@@ -76,9 +76,7 @@ namespace DM2WebDB
         {
             // Check cache first;
             Dictionary<string, string> monikerList = null;
-            // The type number and locale are joined without a separator, so type 1 with locale 23
-            // and type 12 with locale 3 both give the key "MonikerNames_123".
-            string key = string.Format("MonikerNames_{0}{1}", (int)type, localeId);
+            string key = string.Format("MonikerNames_{0}_{1}", (int)type, localeId);
             
             Object valueMonikerObject = (Object)CacheImpl.Get(key, CacheImpl.CacheEntity.eMoniker);
             if (valueMonikerObject != null)

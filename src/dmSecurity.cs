@@ -1334,15 +1334,14 @@ namespace DM2WebDB
 
         public bool isUserAdmin(Int32 userId, string userGuid)
         {
-            // This only checks admin status when no positive userId is given and a GUID is. A
-            // positive userId passed in returns false without any check.
+            // The GUID only fills a missing userId.
             if (userId <= 0 && !string.IsNullOrWhiteSpace(userGuid))
             {
                 userId = dmSecurity.getUserIdFromUserGuid(userGuid);
-                if (userId > 0)
-                {
-                    return (new csSecurity()).isUserAdmin(userId);
-                }
+            }
+            if (userId > 0)
+            {
+                return (new csSecurity()).isUserAdmin(userId);
             }
             return false;
         }

@@ -704,8 +704,8 @@ namespace DM2WebDB
             NameValueMaps getExchangeRetentionTagsRespInfo = new NameValueMaps();
             getExchangeRetentionTagsRespInfo.nameValues = new List<NameValueMap>();
             DataTable dt = new csTagging().getExchangeRetentionTagsInfo(containerID);
-            // No null check on dt; a null table from csTagging throws here. Names are upper-cased
-            // so lookups by tag id don't depend on case.
+            // Names are upper-cased so lookups by tag id don't depend on case.
+            if (dt != null)
             foreach (DataRow drow in dt.Rows)
             {
                 NameValueMap nameValueMap = new NameValueMap();

@@ -118,9 +118,9 @@ public class dmUserSession : dbBase {
 	}
 
 	/// <summary>
-	/// errorStr is passed by value, so the GUID assigned to it on success never reaches the caller.
+	/// On success errorStr receives the session's user GUID.
 	/// </summary>
-	public bool Insert(DbConnection conn, string errorStr)
+	public bool Insert(DbConnection conn, ref string errorStr)
 	{
 		DM2WebDB.SQL2005.sqlUserSession sqlimpl = new DM2WebDB.SQL2005.sqlUserSession( this );
 		string userGuid = "";

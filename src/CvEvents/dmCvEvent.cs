@@ -43,7 +43,7 @@ namespace DM2WebDB.CvEvents
         }
 
         /// <summary>
-        /// Always passes participantWithResp as false; use the other overload to ask for it.
+        /// Sends participantWithResp as false; the other overload sends the caller's value.
         /// </summary>
         public CvEventResp SearchEvents(CvEventReq eventReq, long time1, long time2, bool isQuestionOnly)
         {

@@ -464,9 +464,8 @@ namespace DM2WebDB.DorneNia
         /// <param name="clientId">specifies the Index server Client id.</param>
         internal void GetZKCloudStatus(int clientId, ref int zkPseudoClientId, ref int zkCloudId, ref AppMsg.OperationStatus zkCloudStatus)
         {
-            // zkCloudId is not reset here, so when no row matches, the caller's value is left
-            // unchanged while the other two outputs are cleared.
             zkPseudoClientId = 0;
+            zkCloudId = 0;
             zkCloudStatus = AppMsg.OperationStatus.NONE;
 
             // TOP 1 has no ORDER BY, so if the client belongs to more than one ZooKeeper cloud,

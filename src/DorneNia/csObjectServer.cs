@@ -30,7 +30,7 @@ namespace DM2WebDB.DorneNia
         #endregion
 
         /// <summary>
-        /// Runs AppGetObjectServerList for the user and service type. Returns an empty table when
+        /// Runs DM2GetObjectServerClients for the user and service type. Returns an empty table when
         /// the call fails, with the error logged.
         /// </summary>
         internal DataTable GetObjectServers(string userGUID, int serviceType)
@@ -41,7 +41,7 @@ namespace DM2WebDB.DorneNia
             logger.DebugLvl("csObjectServer::GetObjectServers", 5, "Received params: userGUID[{0}], serviceType[{1}]", userGUID, serviceType);
 
             string sSPName = "";
-            if (!GetSPToExecute("AppGetObjectServerList", "99999999999999999999", ref sSPName))
+            if (!GetSPToExecute("DM2GetObjectServerClients", dmConstants.CV_SP_REVISION_DM2GetObjectServerClients, ref sSPName))
             {
                 return dt;
             }

@@ -516,7 +516,7 @@ namespace DM2WebDB.SQL2005
             LegalHoldName = Utilities.FormatXMLString(LegalHoldName);
             // From here xmlFileName holds the full escaped source path, which becomes
             // OriginalPath.
-            xmlFileName = Utilities.FormatXMLString(XMLFilePath + "\\" + xmlFileName);
+            xmlFileName = Utilities.FormatXMLString(Path.Combine(XMLFilePath, xmlFileName));
             XMLBackupPath = Utilities.FormatXMLString(XMLBackupPath);
 
             // ContainerID and ResultSetID are left empty, which matches the filter GetFilePaths

@@ -102,11 +102,9 @@ namespace DM2WebDB.SQL2005
             SqlCommand cmd = new SqlCommand("sp_dm2_GetUserPref");
             cmd.CommandType = CommandType.StoredProcedure;
             cmd.Parameters.AddWithValue("@i_UserGUID", userGUID);
-            // These two parameter names end in a space; the procedure's argument names must match
-            // them as written.
-            cmd.Parameters.AddWithValue("@i_ViewNames ", viewId);
+            cmd.Parameters.AddWithValue("@i_ViewNames", viewId);
             cmd.Parameters.AddWithValue("@i_PrefNames", preferenceList);
-            cmd.Parameters.AddWithValue("@i_SiteMode ", siteMode);
+            cmd.Parameters.AddWithValue("@i_SiteMode", siteMode);
             cmd.Parameters.AddWithValue("@i_Offset", offset);
             cmd.Parameters.AddWithValue("@i_Limit", limit);
             cmd.Parameters.AddWithValue("@i_OrderByClause", orderByClause);

@@ -424,8 +424,7 @@ namespace DM2WebDB.SQL2005
         }
         /// <summary>
         /// Fills invalidSessionIds with every non-empty value in the first column of the result.
-        /// The list must not be null when rows come back. The return value stays false on every
-        /// path, so callers should rely on the list rather than on the result.
+        /// The list must not be null when rows come back. Returns true when the command ran.
         /// </summary>
         internal bool UpdateUserSessionBulk(string inputXml, List<string> invalidSessionIds)
         {
@@ -445,6 +444,7 @@ namespace DM2WebDB.SQL2005
                 cmdSelect.Parameters.AddWithValue("@i_inputxml", inputXml);
 
                 DataTable dt1 = doSelectCommand(cmdSelect);
+                retval = true;
                 if (null != dt1 && dt1.Rows.Count > 0)
                 {
                     // Rows whose first column is empty are dropped. DBNull converts to an empty

@@ -19,11 +19,11 @@ namespace DM2WebDB.Tests
             Assert.True(bulk.setValuesOnFile("2,def"));
             bulk.close();
 
-            // The folder is named as the product names it: <restore folder>\<user GUID>.
-            string folder = DM2WebLib.dmConf.getRestoreFolderPath() + @"\" + user;
+            // The file is written to, and named as, <restore folder>/<user GUID>/<file>.
+            string folder = Path.Combine(DM2WebLib.dmConf.getRestoreFolderPath(), user);
             string[] files = Directory.GetFiles(folder);
             Assert.Single(files);
-            Assert.EndsWith(@"\" + user + @"\" + Path.GetFileName(files[0]), bulk.FileNameWithPath);
+            Assert.Equal(files[0], bulk.FileNameWithPath);
             Assert.Equal(new[] { "1,abc", "2,def" }, File.ReadAllLines(files[0]));
 
             bulk.dispose();

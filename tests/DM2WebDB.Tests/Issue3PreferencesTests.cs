@@ -27,7 +27,7 @@ namespace DM2WebDB.Tests
 
             string log = TestLog.During(() => Assert.Throws<SqlException>(() => new dmUserPref().getUserPreference(userGuid, "3", "ResultsPerPage", "g1,g2")));
 
-            Assert.Contains("Executing [sp_dm2_GetUserPref] with @i_UserGUID:[" + userGuid + "] , @i_ViewNames :[3] , @i_PrefNames:[ResultsPerPage] , @i_SiteMode :[] , " +
+            Assert.Contains("Executing [sp_dm2_GetUserPref] with @i_UserGUID:[" + userGuid + "] , @i_ViewNames:[3] , @i_PrefNames:[ResultsPerPage] , @i_SiteMode:[] , " +
                 "@i_Offset:[0] , @i_Limit:[1] , @i_OrderByClause:[ViewName] , @i_groupGuids:[g1,g2] , @i_showDefault:[1] , @o_Count:[]", log);
         }
 

@@ -58,8 +58,8 @@ namespace DM2WebDB.Tests
                 Assert.DoesNotContain("/share/doc-100.txt<", first);
                 Assert.False(File.Exists(Path.Combine(folder, "LegalHoldItems_2.xml")));
 
-                string recorded = Path.Combine(folder, "LegalHoldItems_1.xml").Replace(Path.DirectorySeparatorChar, '\\');
-                Assert.Contains("Executing [sp_dm2_AddDMLegalHoldItemsToBackup] with @i_itemList:[<LegalHoldItem LegalHoldJobId=\"909\" CommCellId=\"2\" CompPolicyID=\"cp-xml-9\" ContainerID=\"\" ResultSetID=\"\" OriginalPath=\"", log);
+                string recorded = Path.Combine(folder, "LegalHoldItems_1.xml");
+                Assert.Contains("Executing [sp_dm2_AddDMLegalHoldItemsToBackup] with @i_itemList:[<LegalHoldItem LegalHoldJobId=\"909\" CommCellId=\"2\" CompPolicyID=\"cp-xml-9\" ContainerID=\"\" ResultSetID=\"\" OriginalPath=\"" + recorded + "\"", log);
                 Assert.Contains("BackupPath=\"\\LegalHold\\hold-9\\909\\LegalHoldItems_1.xml\" MetaDataXML=\"\" ></LegalHoldItem>]", log);
             }
             finally

@@ -48,6 +48,15 @@ namespace DM2WebDB.Tests
         }
 
         [Fact]
+        public void AdminCheckAsksForAPositiveUserIdAndIsFalseWithoutTheServer()
+        {
+            bool admin = true;
+            string log = TestLog.During(() => admin = new dmSecurity().isUserAdmin(5031, "issue5-unused-guid"));
+            Assert.False(admin);
+            Assert.Contains("Executing [sec_isUserAdmin] with @i_userid:[5031]", log);
+        }
+
+        [Fact]
         public void BrowseClientsLogTheirProcedureAndAreEmptyWithoutTheServer()
         {
             DataTable clients = null;

@@ -23,6 +23,24 @@ namespace DM2WebDB.Tests
         }
 
         [Fact]
+        public void AnalyticsEnginesOfAPackageAreCachedPerRoleAndAppType()
+        {
+            int simPackageId = new Random().Next(100000, 900000);
+            var cached = new DataTable();
+            DM2WebLib.DM2Cache.CacheImpl.Add("CI_SERVER_WITH_SIM_PACKAGE_ID_" + simPackageId + "_search_None", cached, DM2WebLib.DM2Cache.CacheImpl.CacheEntity.QuickSearch);
+
+            DataTable other = new DataTable();
+            string log = TestLog.During(() =>
+            {
+                Assert.Same(cached, new dmFastServer().GetAnalyticsEngineOfSimPackageType(simPackageId, "search"));
+                other = new dmFastServer().GetAnalyticsEngineOfSimPackageType(simPackageId, "analytics");
+            });
+            Assert.Null(other);
+            Assert.DoesNotContain("@i_roleType:[search]", log);
+            Assert.Contains("Executing [DM2GetAnalyticsEngineOfSimPackageType] with @i_simPackageIds:[" + simPackageId + "] , @i_roleType:[analytics]", log);
+        }
+
+        [Fact]
         public void ObjectServersLogTheUserAndServiceTypeAndComeBackEmpty()
         {
             string userGuid = Guid.NewGuid().ToString();
@@ -30,7 +48,19 @@ namespace DM2WebDB.Tests
 
             string log = TestLog.During(() => servers = dmObjectServer.instance().GetObjectServers(userGuid, 3));
             Assert.Equal(0, servers.Rows.Count);
-            Assert.Contains("Executing [AppGetObjectServerList] with @i_userGUID:[" + userGuid + "] , @i_serviceType:[3]", log);
+            Assert.Contains("Executing [DM2GetObjectServerClients] with @i_userGUID:[" + userGuid + "] , @i_serviceType:[3]", log);
+        }
+
+        [Fact]
+        public void ZooKeeperStatusClearsAllThreeOutputsBeforeItsQuery()
+        {
+            int clientId = new Random().Next(100000, 900000), pseudoClientId = 5, cloudId = 7;
+            var status = AppMsg.OperationStatus.NONE + 1;
+            string log = TestLog.During(() => Assert.ThrowsAny<Exception>(() => new dmCloud().GetZKCloudStatus(clientId, ref pseudoClientId, ref cloudId, ref status)));
+            Assert.Equal(0, pseudoClientId);
+            Assert.Equal(0, cloudId);
+            Assert.Equal(AppMsg.OperationStatus.NONE, status);
+            Assert.Contains(" , @i_clientId:[" + clientId + "]", log);
         }
 
         [Fact]

@@ -40,6 +40,23 @@ namespace DM2WebDB.Tests
         }
 
         [Fact]
+        public void MonikerNamesAreCachedPerTypeAndLocale()
+        {
+            var cached = new System.Collections.Generic.Dictionary<string, string> { { "Issue6", "Moniker" } };
+            CacheImpl.Add("MonikerNames_1_23", cached, CacheImpl.CacheEntity.eMoniker);
+            try
+            {
+                Assert.Same(cached, new dmMoniker().GetMonikerNames((DM2ContentIndexingMsg.MonikerType)1, 23));
+                string log = TestLog.During(() => Assert.ThrowsAny<Exception>(() => new dmMoniker().GetMonikerNames((DM2ContentIndexingMsg.MonikerType)12, 3)));
+                Assert.Contains("Executing [GetSearchMonikerNames] with @i_monikerType:[12] , @i_localeId:[3]", log);
+            }
+            finally
+            {
+                CacheImpl.Remove("MonikerNames_1_23", CacheImpl.CacheEntity.eMoniker);
+            }
+        }
+
+        [Fact]
         public void TimeZoneListIsServedFromTheCacheItWasStoredIn()
         {
             var cached = new TimeZoneList { timezones = new System.Collections.Generic.List<DM2TimeZone> { new DM2TimeZone { tzId = 61, timezoneStdName = "Issue6 Zone" } } };

@@ -25,6 +25,16 @@ namespace DM2WebDB.Tests
         }
 
         [Fact]
+        public void ExchangeRetentionTagsAreEmptyWhenTheirQueryFails()
+        {
+            string containerId = Unique();
+            AppMsg.NameValueMaps tags = null;
+            string log = TestLog.During(() => tags = new dmTagging().getExchangeRetentionTagsInfo(containerId));
+            Assert.Empty(tags.nameValues);
+            Assert.Contains("where containerGuid = @containerGUID] with @containerGUID:[" + containerId + "]", log);
+        }
+
+        [Fact]
         public void TagJobsRefuseMissingInputBeforeTheDatabase()
         {
             string containerId = Unique(), tagId = Unique();

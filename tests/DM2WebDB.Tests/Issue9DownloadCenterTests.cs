@@ -23,6 +23,16 @@ namespace DM2WebDB.Tests
         }
 
         [Fact]
+        public void ReadmeLookupReadsThePackageAndCarriesItsFailure()
+        {
+            int packageId = new Random().Next(100000, 999999);
+            DCPackage package = null;
+            string log = TestLog.During(() => package = new dbPackage().GetPackageReadmeFilenameAndMime(packageId));
+            Assert.Equal(10063, package.errorDetail.errorCode);
+            Assert.Contains("Executing [DCGetPackage] with @packageId:[" + packageId + "]", log);
+        }
+
+        [Fact]
         public void SaveLookupEntitiesHandsEachEntityToTheSaveOfItsType()
         {
             string tag = Guid.NewGuid().ToString("N");

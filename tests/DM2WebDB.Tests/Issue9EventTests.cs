@@ -51,5 +51,20 @@ namespace DM2WebDB.Tests
             Assert.Contains("<eventTitle>Respond " + guid + "</eventTitle><eventID>77</eventID>", log);
             Assert.Contains("@i_UserGUID:[" + guid + "]", log);
         }
+
+        [Fact]
+        public void SearchSendsTheCallersParticipantWithResponseValue()
+        {
+            string guid = Guid.NewGuid().ToString("N");
+            CvEventReq search = Request(guid, 31, "Search " + guid);
+            string log = TestLog.During(() =>
+            {
+                new dmCvEvent().SearchEvents(search, 100, 200, false, true);
+                new dmCvEvent().SearchEvents(search, 100, 200, false);
+            });
+            Assert.Contains("Executing [sp_dm2_cve_SearchUserEvents] with @i_eventId:[31] , @i_userguid:[" + guid + "]", log);
+            Assert.Contains("@i_participantWithResp:[True] , @i_getMailContent", log);
+            Assert.Contains("@i_participantWithResp:[False] , @i_getMailContent", log);
+        }
     }
 }

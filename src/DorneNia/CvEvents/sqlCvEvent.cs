@@ -402,7 +402,7 @@ namespace DM2WebDB.DorneNia.CvEvents
                             cmdToSave.Parameters.AddWithValue("@i_userguid", eventReq.userInformation.userGuid);
                             cmdToSave.Parameters.AddWithValue("@i_isOrganizerSearch", eventReq.isOrganizerSearch);
                             cmdToSave.Parameters.AddWithValue("@i_searchOnlyQuestion", isQuestionOnly);
-                            cmdToSave.Parameters.AddWithValue("@i_participantWithResp", eventReq.participantWithResp);
+                            cmdToSave.Parameters.AddWithValue("@i_participantWithResp", participantWithResp);
                             cmdToSave.Parameters.AddWithValue("@i_getMailContent", eventReq.getMailContent);
                             cmdToSave.Parameters.AddWithValue("@i_filter", eventReq.filter);
                             cmdToSave.Parameters.AddWithValue("@i_fetchCount", eventReq.fetchCount);

@@ -250,7 +250,7 @@ namespace DM2WebDB.DorneNia.DownloadCenter
 
         internal DCPackage GetPackageReadmeFilenameAndMime(int packageId)
         {
-            return new DCPackage();
+            return getPackage(packageId);
         }
 
         /// <summary>

@@ -256,10 +256,10 @@ namespace DM2WebDB
                     {
                         SaveTagRespObj = XMLHelper.ReadXml(response, null, "CVGuiDataContract",
                                                             XmlUtil.GetDataContractAssemblyName());
-                        if (SaveTagRespObj != null && SaveTagRespObj is AppMsg.GenericResp)
+                        if (SaveTagRespObj != null && SaveTagRespObj is CVGuiDataContract.GenericResp)
                         {
                             //Get Error Code and String.
-                            AppMsg.GenericResp dorneNiaStdSaveTagResp = (AppMsg.GenericResp)SaveTagRespObj;
+                            CVGuiDataContract.GenericResp dorneNiaStdSaveTagResp = (CVGuiDataContract.GenericResp)SaveTagRespObj;
                             Error errResp = ErrorUtil.GetDM2ErrorObject(dorneNiaStdSaveTagResp);
                             SaveTagResponse = new TagOperationResp();
                             SaveTagResponse.errList = new List<Error>();

@@ -78,7 +78,7 @@ namespace AppMsg
 
     public enum CvEventErrorCodes
     {
-        FAILED_TO_ADD_EVENT,
+        FAILED_TO_ADD_EVENT = 1,
         UNEXPECTED_DB_ERROR,
         MISSING_USER_GUID,
         MISSING_EVENT_ID,
@@ -440,8 +440,14 @@ namespace AppMsg
         public AppMsg.ListPropertyLevels propertyLevel { get; set; }
     }
 
+    // The product's level names are unknown here: the levels stand by number (the library's
+    // default is 1), so a request carries the level its caller passes.
     public enum ListPropertyLevels
     {
+        LEVEL_0 = 0,
+        LEVEL_1 = 1,
+        LEVEL_2 = 2,
+        LEVEL_3 = 3,
     }
 
     public partial class NameValueMap

@@ -9,7 +9,7 @@ namespace CVQSDKApiCsWrapper
     {
         public enum ClientType
         {
-            CLIENT_TYPE_COMPLIANCE_SEARCH,
+            CLIENT_TYPE_COMPLIANCE_SEARCH = 1,
             CLIENT_TYPE_ENDUSER_SEARCH,
             CLIENT_TYPE_OUTLOOK_ADDIN,
             CLIENT_TYPE_WEB_CONSOLE,
@@ -17,7 +17,7 @@ namespace CVQSDKApiCsWrapper
         }
         public enum SiteMode
         {
-            SITE_MODE_COMPLIANCE_SEARCH,
+            SITE_MODE_COMPLIANCE_SEARCH = 1,
             SITE_MODE_WEB_ADMIN_CONSOLE,
             SITE_MODE_WEB_ENDUSER_SEARCH,
             SITE_MODE_WEB_SEARCH_ADMIN,

@@ -43,12 +43,12 @@ namespace DM2ContentIndexingDataContract
 
     public partial class CvEventGroups
     {
-        public List<DM2ContentIndexingDataContract.CvEventGroup> groups { get; set; } = new List<DM2ContentIndexingDataContract.CvEventGroup>();
+        public List<DM2ContentIndexingDataContract.CvEventGroup> groups { get; set; }
     }
 
     public partial class CvEventReq
     {
-        public List<AppMsg.CvEvent> events { get; set; } = new List<AppMsg.CvEvent>();
+        public List<AppMsg.CvEvent> events { get; set; }
         public DM2ContentIndexingDataContract.UserInfo userInformation { get; set; }
         public bool getMailContent { get; set; }
         public string isOrganizerSearch { get; set; }
@@ -57,7 +57,7 @@ namespace DM2ContentIndexingDataContract
         public string fetchCount { get; set; }
         public string offset { get; set; }
         public string getInterestedParticipants { get; set; }
-        public List<DM2ContentIndexingDataContract.CvEventGroup> groups { get; set; } = new List<DM2ContentIndexingDataContract.CvEventGroup>();
+        public List<DM2ContentIndexingDataContract.CvEventGroup> groups { get; set; }
     }
 
     public partial class CvEventResp

@@ -148,12 +148,18 @@ namespace DM2ContentIndexingMsg
         Connected,
     }
 
-    public partial class CloudSourceType
+    // Source and sub source types as the library's comments name them; they are parsed from and
+    // sent as their names.
+    public enum CloudSourceType
     {
+        ClientBasedDataSource,
     }
 
-    public partial class CloudSubSourceType
+    public enum CloudSubSourceType
     {
+        fsdfile,
+        fsdb,
+        CIFS_FS_AGGR,
     }
 
     public partial class CommcellProfileResp
@@ -739,7 +745,8 @@ namespace DM2ContentIndexingMsg
 
     /// <summary>
     /// Converts a saved legacy search request to the current request format: the current form
-    /// that the legacy request carries, or a new empty request when it carries none.
+    /// that the legacy request carries. The conversion itself belongs to the product's library,
+    /// which is not available here, so a request without that form is refused.
     /// </summary>
     public class SearchRequestConverter
     {
@@ -752,7 +759,11 @@ namespace DM2ContentIndexingMsg
 
         public DM2ContentIndexingMsg.CVSearchReq getNewRequest()
         {
-            return legacy != null && legacy.searchReq90 != null ? legacy.searchReq90 : new DM2ContentIndexingMsg.CVSearchReq();
+            if (legacy == null || legacy.searchReq90 == null)
+            {
+                throw new NotSupportedException("This stand-in cannot convert a legacy search request that carries no current form.");
+            }
+            return legacy.searchReq90;
         }
     }
 
@@ -934,7 +945,7 @@ namespace DM2ContentIndexingMsg
 
     public enum XmlMessageID
     {
-        GetAuditCoreUrlReq,
+        GetAuditCoreUrlReq = 1,
     }
 
     public enum cloudProperties

@@ -83,7 +83,7 @@ namespace DM2WebLib.Utils
 
     public enum MessageCode
     {
-        MC_GetPackagesCountFailed,
+        MC_GetPackagesCountFailed = 1,
         MC_PackageNameNotFoundInRepository,
         MC_Generic,
         MC_PackageRepositoryAddFailed,
@@ -124,7 +124,7 @@ namespace DM2WebLib.Utils
     {
         public enum ErrorCodes
         {
-            DB_QUERY_FAILED,
+            DB_QUERY_FAILED = 1,
             DB_UPDATE_FAILED,
             FETCH_STORE_CATEGORIES_FAILED,
             NO_DATA_FOUND,

@@ -7,17 +7,17 @@ namespace IdaMsg
 {
     public enum AppDiscoverType
     {
-        APP_DISCOVER_NEW_STORE_PROVIDER,
+        APP_DISCOVER_NEW_STORE_PROVIDER = 1,
     }
 
     public enum CVApptype
     {
-        CV_APPTYPE_DATAARCHIVER,
+        CV_APPTYPE_DATAARCHIVER = 1,
     }
 
     public enum CVMBSType
     {
-        Journal_Archive,
+        Journal_Archive = 1,
         Ediscovery_Journal_Archive,
     }
 

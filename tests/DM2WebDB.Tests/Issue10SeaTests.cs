@@ -30,6 +30,25 @@ namespace DM2WebDB.Tests
         }
 
         [Fact]
+        public void AgentListRequestCarriesTheCallersPropertyLevel()
+        {
+            string log = TestLog.During(() => Assert.ThrowsAny<DbException>(() => new dbEdiscovery().GetAllAgents(new Associations(), 2, 910106, 1033)));
+            Assert.Contains("Executing [APPGetIDAProperties] with @xmlTxt:[", log);
+            Assert.Contains("<propertyLevel>LEVEL_2</propertyLevel>", log);
+        }
+
+        [Fact]
+        public void MultinodeDataSourceLookupSendsTheSourceTypeNamesAndReportsTheFailure()
+        {
+            int errorCode = 0;
+            string errorMsg = null;
+            string log = TestLog.During(() => Assert.Equal(0, new dbDatasourceHandler().GetMultinodeFederatedDataSourceId(910107,
+                DM2ContentIndexingMsg.CloudSourceType.ClientBasedDataSource, DM2ContentIndexingMsg.CloudSubSourceType.CIFS_FS_AGGR, ref errorCode, ref errorMsg)));
+            Assert.Equal(1005, errorCode);
+            Assert.Contains("with @cloudId:[910107] , @sourceType:[ClientBasedDataSource] , @subSourceType:[CIFS_FS_AGGR]", log);
+        }
+
+        [Fact]
         public void DataSourcePropertyHandlerAsksForTheNamedPropertiesOfTheDataSource()
         {
             var input = new NameValueMaps();

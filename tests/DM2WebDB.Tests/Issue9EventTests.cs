@@ -1,4 +1,5 @@
 using System;
+using System.Collections.Generic;
 using AppMsg;
 using DM2ContentIndexingDataContract;
 using DM2WebDB.CvEvents;
@@ -10,7 +11,7 @@ namespace DM2WebDB.Tests
     {
         private static CvEventReq Request(string guid, int eventId, string title)
         {
-            CvEventReq req = new CvEventReq { userInformation = new UserInfo { userGuid = guid } };
+            CvEventReq req = new CvEventReq { userInformation = new UserInfo { userGuid = guid }, events = new List<CvEvent>() };
             req.events.Add(new CvEvent { eventID = eventId, eventTitle = title });
             return req;
         }
@@ -50,6 +51,16 @@ namespace DM2WebDB.Tests
             Assert.Contains("Executing [sp_dm2_cve_RespondToEvent] with @i_EventXML:[<App_CvEvent>", log);
             Assert.Contains("<eventTitle>Respond " + guid + "</eventTitle><eventID>77</eventID>", log);
             Assert.Contains("@i_UserGUID:[" + guid + "]", log);
+        }
+
+        [Fact]
+        public void ProfileOfAnEventWithoutGroupsReachesItsCommand()
+        {
+            string guid = Guid.NewGuid().ToString("N");
+            GenericResp resp = null;
+            string log = TestLog.During(() => resp = new dmCvEvent().ControlUserProfile(Request(guid, 58, "Profile " + guid), "u-" + guid, "", 1, 0, 2));
+            Assert.Equal((int)CvEventErrorCodes.UNEXPECTED_DB_ERROR, Assert.Single(resp.errList).errorCode);
+            Assert.Contains("Executing [sp_dm2_cve_ControlUserProfile] with @i_modifierGuid:[" + guid + "] , @i_userGuid:[u-" + guid + "] , @i_EventId:[58] , @i_favorite:[1]", log);
         }
 
         [Fact]

@@ -14,10 +14,12 @@ namespace DM2WebDB.Cloud
     public class contractManagement
     {
         /// <summary>
-        /// Shared static state set per request; a later request can change the currency or culture
-        /// that an earlier request is still formatting with.
+        /// Per-thread state set per request, so each request formats with its own currency and
+        /// culture.
         /// </summary>
+        [ThreadStatic]
         private static string CURRENCY_CODE = "USD";
+        [ThreadStatic]
         private static String USER_CULTURE = "en-US";
         private const int CAPACITY_TYPE = 1;
         private const int CAL_TYPE = 0;
@@ -680,6 +682,7 @@ namespace DM2WebDB.Cloud
             try
             {
                 String usePO = "";
+                CURRENCY_CODE = "USD";
                 if (iQuarter == 0 && ds.Tables[FINAL_TABLE_FOR_MONTH].Rows.Count == 1)
                 {
                     CURRENCY_CODE = ds.Tables[FINAL_TABLE_FOR_MONTH].Rows[0][CURRENCY].ToString();

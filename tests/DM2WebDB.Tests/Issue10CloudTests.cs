@@ -9,8 +9,8 @@ using Xunit;
 namespace DM2WebDB.Tests
 {
     /// <summary>
-    /// One class for the invoice tests: contractManagement keeps the currency and culture of the
-    /// last request in static fields.
+    /// The invoice tests: contractManagement keeps the currency and culture of a request in
+    /// per-thread fields.
     /// </summary>
     public class Issue10CloudTests
     {
@@ -73,7 +73,8 @@ namespace DM2WebDB.Tests
         private static WebReportMsg.BillingResp BillFrom(DataSet ds, int month, int year, int quarter)
         {
             // The rows reach the invoice only through the cloud database, so the private step that
-            // formats them is called directly.
+            // formats them is called directly, with the culture that the request sets first.
+            typeof(contractManagement).GetField("USER_CULTURE", BindingFlags.NonPublic | BindingFlags.Static).SetValue(null, "en-US");
             MethodInfo build = typeof(contractManagement).GetMethod("getBillingResponse", BindingFlags.NonPublic | BindingFlags.Static);
             return (WebReportMsg.BillingResp)build.Invoke(null, new object[] { ds, month, year, quarter });
         }

@@ -442,7 +442,7 @@ namespace DM2WebDB
 
         internal DataTable SelectNonRestoredItemsByContainerId(string containerId, bool isCmpliancePolicy)
         {
-            return new sqlResultSet(this).SelectNonRestoredItemsByContainerId(containerId, false);
+            return new sqlResultSet(this).SelectNonRestoredItemsByContainerId(containerId, isCmpliancePolicy);
         }
 
         internal DataTable SelectNonRestoredItemsByResultSetItemsList(string resultSetItemList, string containerID)

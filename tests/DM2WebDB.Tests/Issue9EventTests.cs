@@ -35,15 +35,16 @@ namespace DM2WebDB.Tests
             string guid = Guid.NewGuid().ToString("N");
             CvEventReq edit = Request(guid, 4242, "Edit " + guid);
             edit.events.Add(new CvEvent { eventID = -1, eventTitle = "No id " + guid });
+            edit.events.Add(new CvEvent { eventID = 0, eventTitle = "No id " + guid });
             CvEventResp edited = null, responded = null;
             string log = TestLog.During(() =>
             {
                 edited = new dmCvEvent().EditEvent(edit);
                 responded = new dmCvEvent().RespondEvent(Request(guid, 77, "Respond " + guid));
             });
-            // The event without an id is refused before any call; the edit's own failure is then
-            // replaced by that id error.
-            Assert.Equal((int)CvEventErrorCodes.MISSING_EVENT_ID, Assert.Single(edited.errorDetail.errList).errorCode);
+            // The events without an id are refused before any call; the edit's own failure is
+            // then replaced by those id errors.
+            Assert.Equal(new[] { (int)CvEventErrorCodes.MISSING_EVENT_ID, (int)CvEventErrorCodes.MISSING_EVENT_ID }, edited.errorDetail.errList.ConvertAll(e => e.errorCode));
             Assert.Contains("Executing [sp_dm2_cve_SaveEvent] with @i_EventId:[4242] , @i_EventXML:[<App_CvEvent>", log);
             Assert.Contains("<eventTitle>Edit " + guid + "</eventTitle><eventID>4242</eventID>", log);
             Assert.DoesNotContain("No id " + guid + "</eventTitle>", log);

@@ -222,7 +222,7 @@ namespace DM2WebDB.DorneNia.CvEvents
                          * In edit mode, we need eventid to determine its a edit operation
                          * All validation checks should be handled by backend as we don't do any validation on middleware now.
                          */
-                        if (cvevent.eventID >= 0)
+                        if (cvevent.eventID > 0)
                         {
                             saveEventReq.events.Add(cvevent);
                         }

@@ -706,7 +706,7 @@ namespace DM2WebDB.DorneNia.DownloadCenter
 
         /// <summary>
         /// Retention in days before expired packages are marked as deleted. It reads a
-        /// GxGlobalParam value and falls back to 30 days.
+        /// GxGlobalParam value and falls back to 30 days, also when the value does not parse.
         /// </summary>
         private int GetKeepExpiredTimeSpan()
         {
@@ -721,10 +721,11 @@ namespace DM2WebDB.DorneNia.DownloadCenter
 
                 if (result != null && result.Rows != null && result.Rows.Count > 0)
                 {
-                    // When the value fails to parse, TryParse leaves the out variable at 0, so the
-                    // window becomes 0 days instead of the default.
-                    if (!Int32.TryParse(result.Rows[0][0].ToString(), out keepExpiredTimeStampOffset))
+                    int parsedTimeSpan;
+                    if (!Int32.TryParse(result.Rows[0][0].ToString(), out parsedTimeSpan))
                         LogUtil.getLogger().DebugLvl("csPackage::getAdditionalPackageInfo", 1, "Invalid entry found:[{0}]", result.Rows[0][0].ToString());
+                    else
+                        keepExpiredTimeStampOffset = parsedTimeSpan;
                 }
             }
             catch (Exception ex)
@@ -737,7 +738,7 @@ namespace DM2WebDB.DorneNia.DownloadCenter
 
         /// <summary>
         /// Retention in days before deleted packages are pruned. It falls back to 60 days when no
-        /// row exists; an unparsable value sets it to 0, as in GetKeepExpiredTimeSpan.
+        /// row exists or when the value does not parse.
         /// </summary>
         private int GetKeepDeletedTimeSpan()
         {
@@ -752,8 +753,11 @@ namespace DM2WebDB.DorneNia.DownloadCenter
 
                 if (result != null && result.Rows != null && result.Rows.Count > 0)
                 {
-                    if (!Int32.TryParse(result.Rows[0][0].ToString(), out keepDeletedTimeStampOffset))
+                    int parsedTimeSpan;
+                    if (!Int32.TryParse(result.Rows[0][0].ToString(), out parsedTimeSpan))
                         LogUtil.getLogger().DebugLvl("csPackage::getAdditionalPackageInfo", 1, "Invalid entry found:[{0}]", result.Rows[0][0].ToString());
+                    else
+                        keepDeletedTimeStampOffset = parsedTimeSpan;
                 }
             }
             catch (Exception ex)

@@ -330,7 +330,7 @@ namespace DM2WebDB.DorneNia
                 httpPostReq.Method = "POST";
                 httpPostReq.Accept = acceptVal;
                 httpPostReq.Headers.Add("Authorization", "Basic " + dmConf.encodePass(message));
-                HttpWebResponse postResp = httpPostReq.GetResponse() as HttpWebResponse;
+                using (HttpWebResponse postResp = httpPostReq.GetResponse() as HttpWebResponse)
              
                 if (postResp.StatusCode.Equals(HttpStatusCode.OK))
                 {
@@ -357,7 +357,7 @@ namespace DM2WebDB.DorneNia
                         httpGetReq.Method = "GET";
                         httpGetReq.Accept = acceptVal;
                         httpGetReq.Headers.Add(key, tokenValue);
-                        HttpWebResponse getResp = httpGetReq.GetResponse() as HttpWebResponse;
+                        using (HttpWebResponse getResp = httpGetReq.GetResponse() as HttpWebResponse)
                       
                         if (getResp.StatusCode.Equals(HttpStatusCode.OK))
                         {

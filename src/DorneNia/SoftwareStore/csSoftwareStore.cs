@@ -57,9 +57,8 @@ namespace DM2WebDB.DorneNia.SoftwareStore
                                             "WHERE P.CategoryId IS NOT NULL OR E2.EntityId IS NOT NULL"
                                             );
                 DataTable categoriesTable = null;
-                // A query failure records STORE_CATEGORIES_QUERY_FAILED and carries on;
-                // categoriesTable stays null, so the else branch then overwrites that code with
-                // NO_DATA_FOUND.
+                // A query failure records STORE_CATEGORIES_QUERY_FAILED, logs the exception and
+                // returns at once, so that code is not replaced with NO_DATA_FOUND.
                 try
                 {
                     categoriesTable = csBase.doSelectCommand(dbCmd);
@@ -69,6 +68,8 @@ namespace DM2WebDB.DorneNia.SoftwareStore
                     storeCategories.errorDetail = new AppMsg.GenericResp();
                     storeCategories.errorDetail.errorCode = ((int)dmError.ErrorCodes.STORE_CATEGORIES_QUERY_FAILED);
                     storeCategories.errorDetail.errorMessage = ex.ToString();
+                    logger.logException("csDataSource::GetStoreCategories", ex);
+                    return storeCategories;
                 }
 
                 if (categoriesTable != null && categoriesTable.Rows != null && categoriesTable.Rows.Count > 0)

@@ -1939,8 +1939,8 @@ WHERE A.id = @id",
 
                 log.DebugLvl("csClient::GetAttributeValueFromAPP_PlanProp", 10, string.Format("Received input param: planId[{0}]", planId) + ", list of attribute names: [" + strAttributeNames + "]");
 
-                // TOP 1 keeps a single row even when several names are asked for.
-                var query = "SELECT TOP 1 " + csClient.APP_PlanProp.attrName + ", " + csClient.APP_PlanProp.attrVal + " FROM " +
+                // One row is returned for each requested name that is found.
+                var query = "SELECT " + csClient.APP_PlanProp.attrName + ", " + csClient.APP_PlanProp.attrVal + " FROM " +
                     "APP_PlanProp WHERE " + csClient.APP_PlanProp.componentNameId + " = " + paramPlanId + " " +
                     "AND " + csClient.APP_PlanProp.attrName + " IN (SELECT Data FROM dbo.split(" + paramAttributeName + ",'" + delimeter + "'))";
 
@@ -3070,8 +3070,8 @@ WHERE E.userGuid = @UserGUID AND E.modified = 0");
                     // single row that row is used whatever its name.
                     r = subClientsInfoTable.AsEnumerable().FirstOrDefault(row => row.Field<string>("subclientName") == "default");
                 }
-                // If no row is named "default", FirstOrDefault returns null and this line throws.
-                defaultSubclient = r.Field<int?>("id") ?? 0;
+                // If no row is named "default", FirstOrDefault returns null and 0 is returned.
+                defaultSubclient = r?.Field<int?>("id") ?? 0;
             }
 
             return defaultSubclient;

@@ -76,6 +76,15 @@ namespace DM2WebDB.Tests
         }
 
         [Fact]
+        public void PlanAttributesAreAskedForEveryRequestedName()
+        {
+            Dictionary<string, string> values = new Dictionary<string, string>();
+            string log = TestLog.During(() => values = new dmClient().GetAttributeValueFromAPP_PlanProp(5, new List<string> { "x", "y" }));
+            Assert.Null(values);
+            Assert.Contains("Executing [SELECT attrName, attrVal FROM APP_PlanProp WHERE componentNameId = @i_componentNameId AND attrName IN (SELECT Data FROM dbo.split(@i_attributeName,','))] with @i_componentNameId:[5] , @i_attributeName:[x,y]", log);
+        }
+
+        [Fact]
         public void ClientLookupsAreServedFromTheCacheTheyWriteTo()
         {
             int clientId = UniqueId(), backupSetId = UniqueId();

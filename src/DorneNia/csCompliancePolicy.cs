@@ -183,8 +183,8 @@ namespace DM2WebDB.DorneNia
                         // Reference copies skip the job id update.
                         if(!isReferenceCopy)
                         {
-                            // The searchId is passed as the job id and narrowed to int.
-                            updateJobId(compDirectorReq, compOptions, (int)cdResp.searchId, debug);
+                            // The jobId from the response is passed and narrowed to int.
+                            updateJobId(compDirectorReq, compOptions, (int)cdResp.jobId, debug);
                         }
 
                         debug.DebugLvl(methodName, 1, "Submitted successfully, got complianceId [{0}]", cdResp.complianceId);

@@ -85,6 +85,7 @@ namespace DM2WebDB.DorneNia
                                             DECLARE @cnt INTEGER
                                             SELECT @cnt = COUNT(*) FROM DM2Container WHERE containerName = @containerName AND containerType = 9501 AND userId = @userId
                                             SET @cnt = @cnt + 1
+                                            WHILE EXISTS (SELECT TOP 1 ContainerId FROM DM2Container WHERE containerName = (@containerName + '_' + CAST(@cnt AS VARCHAR(5))) AND containerType = 9501 AND userId = @userId) SET @cnt = @cnt + 1
                                             INSERT INTO DM2Container(containerGuid, containerName, containerType, userId, attribute, comment, origCommCellId, cloudid, CreateTime) 
                                             VALUES (@containerGuid, (@containerName + '_' + CAST(@cnt AS VARCHAR(5))), @containerType, @userId, (@attribute), @comment, 0, @cloudid, GetUTCDate())
                                             END

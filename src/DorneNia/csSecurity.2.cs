@@ -557,7 +557,7 @@ namespace DM2WebDB.DorneNia
         internal bool updateUserCredential(int userId, bool force)
         {
             EvDebugDM2Wrapper logger = LogUtil.getLogger(appName);
-            bool bIsSuccess = true;
+            bool bIsSuccess = false;
             try
             {
                 logger.DebugLvl("csSecurity::updateUserCredential", (int)Enums.DEBUG_LEVEL.VERY_HIGH, "Param: userId : [{0}],force : [{1}]", userId, force);

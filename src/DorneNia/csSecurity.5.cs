@@ -308,6 +308,9 @@ namespace DM2WebDB.DorneNia
                         allPins += ",";
                         allPins += pin;
                     }
+
+                    string[] pins = allPins.Split(',');
+                    firstPin = pins[0];
                 }
             }
 

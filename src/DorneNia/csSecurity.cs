@@ -465,7 +465,7 @@ namespace DM2WebDB.DorneNia
                ref string errorString, ref int errorCode, string companyNameFromSamlToken)
         {
             EvDebugDM2Wrapper evDebugDM2 = LogUtil.getLogger(appName);
-            evDebugDM2.DebugLvl("csSecurity::IsValidAutoLoginUser", (int)PriorityLevel.Priority_5, "Received params:userEmail[{1}], userName : [{0}], loginType :{[2]}  ", userName == null ? "null" : userName, loginType);
+            evDebugDM2.DebugLvl("csSecurity::IsValidAutoLoginUser", (int)PriorityLevel.Priority_5, "Received params: userName : [{0}], loginType :[{1}]  ", userName == null ? "null" : userName, loginType);
 
             SqlCommand cmd;
             DataTable gUsers = new DataTable();
@@ -552,7 +552,7 @@ namespace DM2WebDB.DorneNia
                     return gADUsers;
                 }
 
-                SqlCommand cmd = new SqlCommand("sec_ADUserLogin");
+                SqlCommand cmd = new SqlCommand(storedProcToExecute);
                 cmd.CommandType = CommandType.StoredProcedure;
                 cmd.Parameters.AddWithValue("@" + InputColumns_GetADUserLogin.i_userName.ToString(), userName);
                 cmd.Parameters.AddWithValue("@" + InputColumns_GetADUserLogin.i_domainName.ToString(), domainName);

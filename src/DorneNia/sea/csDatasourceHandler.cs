@@ -772,11 +772,10 @@ namespace DM2WebDB.DorneNia.sea
             param1.Direction = ParameterDirection.Output;
             cmd.Parameters.Add(param1);
 
-            // This output parameter is given no size. The length SqlClient infers from the
-            // empty-string value may be too small for the procedure's message;
-            // GetReportSearchEntities sets 128 explicitly.
+            // This output parameter is given a size of 128, as in GetReportSearchEntities.
             SqlParameter param2 = new SqlParameter("@o_ErrorMsg", string.Empty);
             param2.Direction = ParameterDirection.Output;
+            param2.Size = 128;
             cmd.Parameters.Add(param2);
 
             var dt = doSelectCommand(cmd);
@@ -926,6 +925,7 @@ namespace DM2WebDB.DorneNia.sea
 
             SqlParameter param2 = new SqlParameter("@o_ErrorMsg", string.Empty);
             param2.Direction = ParameterDirection.Output;
+            param2.Size = 128;
             cmd.Parameters.Add(param2);
 
             var dt = doSelectCommand(cmd);

@@ -103,9 +103,10 @@ namespace DM2WebDB.DorneNia.sea {
             sqlpErrorcode.Direction = System.Data.ParameterDirection.Output;
             dbCommand.Parameters.Add(sqlpErrorcode);
 
-            // Built from an empty string, this parameter is inferred as nvarchar; its output
-            // length is not set explicitly.
+            // Built from an empty string, this parameter is inferred as nvarchar; a size of -1
+            // makes the output nvarchar(max).
             SqlParameter sqlpErrorMessage = new SqlParameter("@o_errString", string.Empty);
+            sqlpErrorMessage.Size = -1;
             sqlpErrorMessage.Direction = System.Data.ParameterDirection.Output;
             dbCommand.Parameters.Add(sqlpErrorMessage);
 

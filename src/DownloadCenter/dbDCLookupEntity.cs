@@ -42,9 +42,9 @@ namespace DM2WebDB.DownloadCenter
                         }
 
                         // getEntity returns null for any type other than Category or SubCategory,
-                        // so the following Save call throws for such an entity.
+                        // so such an entity is counted as failed.
                         dbDCLookupEntity entity = getEntity(category.entityType);
-                        if (entity.Save(category))
+                        if (entity != null && entity.Save(category))
                         {
                             // Entities removed successfully are left out of the response, so an
                             // empty list after a remove means that every entity was removed.

@@ -499,6 +499,7 @@ namespace DM2WebDB
             if (!string.IsNullOrWhiteSpace(token) && errorCode == (int)DM2Constants.ErrorCode.ERROR_SUCCESS && dmConf.IsInMemSessionMgmtEnabled == true)
             {
                 InMemSessionManager.AddNewSession(newSessionId, userId, userName, dmConf.getDorneNiaClientName(), timeout);
+                InMemSessionManager.RemoveSession(currentSessionId, "", (int)SessionMgmt.USER_OPERATION_LOGGED_OUT);
             }
             return token;
         }

@@ -245,7 +245,9 @@ namespace DM2WebDB.SQL2005
                 conn.Open();
                 cmd = new SqlCommand(sql, conn);
                 object res = cmd.ExecuteScalar();
-                // On success, neither the connection nor the command is disposed here.
+                // On success, the command and the connection are disposed before the cast.
+                cmd.Dispose();
+                conn.Dispose();
                 return (T)res;
             }
             catch (Exception)

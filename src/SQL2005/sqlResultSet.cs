@@ -1049,7 +1049,7 @@ namespace DM2WebDB.SQL2005 {
                                                     aFileOffset, commCellNo));
                                             if (currRowList != null && currRowList.Length > 0)
                                             {
-                                                currRow = currRowList[0];
+                                                currRow = (Array.IndexOf(currRowList, row) >= 0) ? row : currRowList[0];
                                             }
                                         }
 

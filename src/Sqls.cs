@@ -517,7 +517,7 @@ namespace DM2WebDB
 						// The result-set helper is built from this instance, so it receives the
 						// same column values this object holds.
 						sqlResultSet rs = new sqlResultSet(this);
-						rs.UpdateJMRestoreStatusBulk(xml);
+						return rs.UpdateJMRestoreStatusBulk(xml);
 					}
 				}
 				catch (Exception ex)
@@ -530,6 +530,7 @@ namespace DM2WebDB
 						logger.Error("sqlRestoreJob::UpdateJobStatus", "InnerException is [{0}]. Error message ...\n\t{1}", ex.InnerException.GetType(), ex.InnerException.Message);
 						logger.DebugLvl("sqlRestoreJob::UpdateJobStatus", 3, "InnerException [{0}] stack trace \n{1}", ex.InnerException.GetType(), ex.InnerException.StackTrace);
 					}
+					return false;
 				}
 				return true;
 			}

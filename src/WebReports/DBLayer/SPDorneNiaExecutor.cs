@@ -438,7 +438,7 @@ namespace DM2WebDB.WebReports.DBLayer
 
                 // An output parameter is read after execution. For that reason doCommand is used
                 // here, not a select, and its return value is ignored.
-                SqlParameter pisAllowed = new SqlParameter("@isAllowed", DbType.Int32) { Direction = ParameterDirection.Output };
+                SqlParameter pisAllowed = new SqlParameter("@isAllowed", SqlDbType.Int) { Direction = ParameterDirection.Output };
                 command.Parameters.Add(pisAllowed);
 
                 doCommand(command);
@@ -852,14 +852,14 @@ namespace DM2WebDB.WebReports.DBLayer
                 }
 
                 string sql = "select attrval from APP_ClientProp (NOLOCK) WHERE attrName = 'WebURL' AND modified =0 ";
-                if (webconsoleClientId > 1)
+                if (webconsoleClientId > 0)
                 {
                     sql += " AND componentNameId = @webconsoleClientId";
                 }
                 SqlCommand cmd1 = new SqlCommand(sql);
                 cmd1.CommandType = CommandType.Text;
                 
-                if (webconsoleClientId > 1)
+                if (webconsoleClientId > 0)
                 {
                    cmd1.Parameters.AddWithValue("@webconsoleClientId", webconsoleClientId);
                 }
@@ -1134,6 +1134,7 @@ namespace DM2WebDB.WebReports.DBLayer
                         ReportDSList.Add(new KeyValuePair<int, int>(nreportId, ndatasourceId));
 
                     }
+                    bRet = true;
                 }
 
             }
@@ -1349,6 +1350,7 @@ namespace DM2WebDB.WebReports.DBLayer
                 {
                     userName = Convert.ToString(dt.Rows[0][0]);
                     userGUID = Convert.ToString(dt.Rows[0][1]);
+                    bRet = true;
                 }
             }
             catch (Exception ex)

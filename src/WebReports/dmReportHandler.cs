@@ -28,8 +28,8 @@ namespace DM2WebDB.WebReports
 
         /// <summary>
         /// Pushes client group membership to the cloud database. If operation is 2, a DeletedGroup
-        /// element is sent instead of a query to the management server. groupName goes into the
-        /// attribute unescaped, so quotes or angle brackets in it produce malformed XML.
+        /// element is sent instead of a query to the management server. groupName is XML-escaped
+        /// before it goes into the attribute.
         /// </summary>
         public void SyncCommCellGroupAssociation(string groupName, int operation, int groupType = 1)
         {
@@ -43,7 +43,7 @@ namespace DM2WebDB.WebReports
             }
             else
             {
-                outputXML = string.Format(@"<DeletedGroup GroupName=""{0}"" GroupType=""{1}""/>", groupName, groupType);
+                outputXML = string.Format(@"<DeletedGroup GroupName=""{0}"" GroupType=""{1}""/>", System.Security.SecurityElement.Escape(groupName), groupType);
             }
 
             debug.DebugLvl("dmReportHandler::SyncCommCellGroupAssociation", 5, "RptGetCommCellGroupsXML output [{0}]", outputXML);
@@ -500,11 +500,10 @@ namespace DM2WebDB.WebReports
                         if (cmdRetryCount < 5)
                         {
                             debugger.DebugLvl("dmReportHandler::executeCommandInCVCloudDB", 3, "Retrying the sql command for [{0}] time.", cmdRetryCount);
-                            // Each retry multiplies the previous timeout, so it grows fast: 120s,
-                            // then 1200 after the first failure, 24000 after the second, 720000
-                            // after the third, 28800000 after the fourth. The multiply can
-                            // overflow int if the retry cap is raised.
-                            cmdTimeout = cmdTimeout * cmdRetryCount * 10;
+                            // Each retry scales the 120s default by the retry count: 1200 after
+                            // the first failure, 2400 after the second, 3600 after the third,
+                            // 4800 after the fourth.
+                            cmdTimeout = 120 * cmdRetryCount * 10;
                             debugger.DebugLvl("dmReportHandler::executeCommandInCVCloudDB", 1, "CommandTime increased to [{0}]sec.", cmdTimeout);
                             if (!bIncreasedTimeout)
                             {
@@ -585,9 +584,9 @@ namespace DM2WebDB.WebReports
                         if (cmdRetryCount < 5)
                         {
                             debugger.DebugLvl("dmReportHandler::executeCommandInCVCloudDBforxmlReader", 3, "Retrying the sql command for [{0}] time.", cmdRetryCount);
-                            // Same growth as the other executors: 120 becomes 1200, then 24000,
+                            // Same growth as the other executors: 120 becomes 1200, then 2400,
                             // and so on.
-                            cmdTimeout = cmdTimeout * cmdRetryCount * 10;
+                            cmdTimeout = 120 * cmdRetryCount * 10;
                             debugger.DebugLvl("dmReportHandler::executeCommandInCVCloudDBforxmlReader", 1, "CommandTime increased to [{0}]sec.", cmdTimeout);
                             if (!bIncreasedTimeout)
                             {
@@ -660,7 +659,7 @@ namespace DM2WebDB.WebReports
                         if (cmdRetryCount < 5)
                         {
                             debugger.DebugLvl("dmReportHandler::executeCommandInLicDB", 3, "Retrying the sql command for [{0}] time.", cmdRetryCount);
-                            cmdTimeout = cmdTimeout * cmdRetryCount * 10;
+                            cmdTimeout = 120 * cmdRetryCount * 10;
                             debugger.DebugLvl("dmReportHandler::executeCommandInLicDB", 1, "CommandTime increased to [{0}]sec.", cmdTimeout);
                             if (!bIncreasedTimeout)
                             {

@@ -1,4 +1,5 @@
 using System.Data;
+using System.Data.SqlClient;
 using DM2WebDB.WebReports;
 using ReportsDb = DM2WebDB.WebReports.DBLayer.DorneNia;
 using Xunit;
@@ -17,6 +18,13 @@ namespace DM2WebDB.Tests
             Assert.Null(resp.errorMessage);
             Assert.Contains("Executing [exec wr_DeleteEDiscoveryTask @p0, @p1] with @p0:[910201] , @p1:[910202]", log);
             Assert.Contains("Request for [AppMsg.GenericResp] object from stored procedure [wr_DeleteEDiscoveryTask] failed", log);
+        }
+
+        [Fact]
+        public void DeletedGroupIsSentAsWellFormedXml()
+        {
+            string log = TestLog.During(() => Assert.ThrowsAny<SqlException>(() => new dmReportHandler().SyncCommCellGroupAssociation("R&D", 2)));
+            Assert.Contains("RptGetCommCellGroupsXML output [<DeletedGroup GroupName=\"R&amp;D\" GroupType=\"1\"/>]", log);
         }
 
         [Fact]

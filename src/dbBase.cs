@@ -1672,8 +1672,8 @@ namespace DM2WebDB
                 if (row != (table.Rows.Count - 1))
                 {
                     sqlBuilder.Append(Environment.NewLine.ToString());
-                    // UNION drops duplicate rows, so identical data rows are inserted once.
-                    sqlBuilder.Append(" UNION ");
+                    // UNION ALL keeps duplicate rows, so identical data rows are each inserted.
+                    sqlBuilder.Append(" UNION ALL ");
                 }
             }
             sqlBuilder.AppendFormat("{0} EXEC {1}", Environment.NewLine, storedProcName);

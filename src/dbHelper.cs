@@ -43,8 +43,11 @@ namespace DM2WebDB
 
         public static void putEntry(int ccn, int ccid)
         {
-            // Entries are added straight into the shared map without taking the lock.
-            cellMap.Add(ccn, ccid);
+            // Entries are added into the shared map under the map's lock.
+            lock(cellMap)
+            {
+                cellMap.Add(ccn, ccid);
+            }
         }
 
         // Get ccn associated with a specific ccid
@@ -74,7 +77,11 @@ namespace DM2WebDB
             }
 
             // Look up the value in cache
-            int index = cellMap.getByValue(ccid);
+            int index;
+            lock(cellMap)
+            {
+                index = cellMap.getByValue(ccid);
+            }
 
             // If the search does not yield a positive result, log not found
             if (index > 0)
@@ -126,7 +133,10 @@ namespace DM2WebDB
                     }
 
                     // Look up the value in cache
-                    ccid = cellMap.getByKey(ccn);
+                    lock(cellMap)
+                    {
+                        ccid = cellMap.getByKey(ccn);
+                    }
                 }
             }
             catch (Exception ex)

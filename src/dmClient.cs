@@ -474,7 +474,7 @@ namespace DM2WebDB
             AppMsg.SecurityAssociationForEntityList securityAssociationForEntityList = null;
             csClient cs = new csClient();
 
-            String key = String.Format("SECURITY_ASSOCIATION_FOR_ENTITY_{0}_{1}", userId, entityId);
+            String key = String.Format("SECURITY_ASSOCIATION_FOR_ENTITY_{0}_{1}_{2}", userId, entityType, entityId);
 
             object objSecurityAssociationForEntity = CacheImpl.Get(
                         key,

@@ -700,7 +700,7 @@ namespace DM2WebDB
                     ContainerGuid = Convert.ToString(row["ContainerGuid"]),
                     ContainerId = (row["ContainerId"] != DBNull.Value) ? Convert.ToInt32(row["ContainerId"]) : 0,
                     LastResultSetId = (row["LastResultSetId"] != DBNull.Value) ? Convert.ToString(row["LastResultSetId"]) : null,
-                    State = (Enum.IsDefined(typeof(MigrationState), row["State"])) ? (MigrationState)row["State"] : MigrationState.NotStarted,
+                    State = (row["State"] != DBNull.Value && Enum.IsDefined(typeof(MigrationState), row["State"])) ? (MigrationState)row["State"] : MigrationState.NotStarted,
                     ProcessId = Convert.ToInt32(row["ProcessId"]),
                     LastUpdated = (row["LastUpdated"] == DBNull.Value) ? DateTime.MinValue : Convert.ToDateTime(row["LastUpdated"])
                 }); 

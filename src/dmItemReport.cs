@@ -63,8 +63,8 @@ namespace DM2WebDB
             this[Columns.reason.ToString()] = itemInfo?.fileNameConv ?? string.Empty;
             this[Columns.timeOfAction.ToString()] = timeOfAction;
             this[Columns.UserName.ToString()] = domainUserName;
-            // Throws if itemInfo is null, even though the line above allows null.
-            this[Columns.CommCellNumber.ToString()] = itemInfo.commcellId;
+            // Left null if itemInfo is null, as the line above allows null.
+            this[Columns.CommCellNumber.ToString()] = itemInfo?.commcellId;
             
             // A null operationInfo, or a null from encoding, is stored as an empty string.
             string opInfo = operationInfo != null ? XMLHelper.encode(operationInfo) : null;

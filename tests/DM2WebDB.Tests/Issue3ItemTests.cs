@@ -74,6 +74,11 @@ namespace DM2WebDB.Tests
             Assert.Contains("Executing [sp_dm2_AddItemReport] with @i_jobId:[" + jobId + "] , @i_status:[2] , @i_operationType:[1] , @i_reason:[a.txt] , @i_timeOfAction:[", log);
             Assert.Contains(" , @i_operationInfo:[] , @i_aFileID:[11] , @i_aFileOffset:[22] , @i_itemInfo:[" + XmlManagedMsg.XMLEncoder.encode(itemInfo) +
                 "] , @i_errCode:[5] , @i_CommCellNumber:[2] , @i_UserName:[dom\\jane] , @i_Id:[0]", log);
+
+            // A report without item info is still sent, with no CommCell number.
+            log = TestLog.During(() => added = new dmItemReport().AddItemReport(jobId, EDMResultSetOperationStatus.Failed, EDMResultSetOperation.Tagging, DateTime.UtcNow, null, 11, 22, null, 5, @"dom\jane"));
+            Assert.False(added);
+            Assert.Contains(" , @i_itemInfo:[] , @i_errCode:[5] , @i_UserName:[dom\\jane] , @i_Id:[0]", log);
         }
     }
 }

@@ -1073,11 +1073,10 @@ namespace DM2WebDB
                 // a backstop and is not reached first.
                 if (retryCount < 5)
                 {
-                    // The timeout grows multiplicatively, not by a fixed step. Starting from 120
-                    // seconds: after failure 1 it is 120*1*10 = 1200, after failure 2 it is
-                    // 1200*2*10 = 24000, after failure 3 it is 720000, and after failure 4 it is
-                    // 28800000.
-                    commandTimeout = commandTimeout * retryCount * 10;
+                    // Each retry scales the 120s default by the retry count: 1200 after the
+                    // first failure, 2400 after the second, 3600 after the third, 4800 after the
+                    // fourth.
+                    commandTimeout = 120 * retryCount * 10;
                     debug.DebugLvl(function, 2, "Retrying the sql command for [{0}] time.", retryCount);
                     debug.DebugLvl(function, 1, "CommandTime increased to [{0}]sec.", commandTimeout);
                 }

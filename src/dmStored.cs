@@ -157,10 +157,10 @@ namespace DM2WebDB
         /// <returns></returns>
         internal string ToXml()
         {
-            // Escaping is written back to the fields, not to a local copy, so after this call the
-            // properties return escaped text.
-            p_fileName = Utilities.FormatXMLString(p_fileName);
-            p_exchLinkName = Utilities.FormatXMLString(p_exchLinkName);
+            // The escaped text goes to locals that hide the properties, so the fields keep the
+            // plain text.
+            string fileName = Utilities.FormatXMLString(p_fileName);
+            string exchLinkName = Utilities.FormatXMLString(p_exchLinkName);
             return "<paths searchPathId=\"" + searchPathId.ToString() + "\" ccId=\"" + ccId.ToString() +
                 "\" ccNumber=\"" + ccNumber.ToString() + "\" appType=\"" + appType.ToString() +
                 "\" appId=\"" + appId.ToString() + "\" archiveFileId=\"" + archiveFileId.ToString() +
@@ -273,15 +273,15 @@ namespace DM2WebDB
 	    #region Process Methods
 
 	    /// <summary>
-	    /// Like the item ToXml, this writes the escaped destPath, user names and password back into
-	    /// the fields, so repeated calls escape again.
+	    /// Like the item ToXml, this escapes destPath, the user names and the password into locals
+	    /// that hide the properties, so the fields keep the plain text.
 	    /// </summary>
 	    internal string ToXml()
 	    {
-	        p_destPath = Utilities.FormatXMLString(p_destPath);
-	        p_userName = Utilities.FormatXMLString(p_userName);
-	        p_netUserName = Utilities.FormatXMLString(p_netUserName);
-	        p_netUserPswd = Utilities.FormatXMLString(p_netUserPswd);
+	        string destPath = Utilities.FormatXMLString(p_destPath);
+	        string userName = Utilities.FormatXMLString(p_userName);
+	        string netUserName = Utilities.FormatXMLString(p_netUserName);
+	        string netUserPswd = Utilities.FormatXMLString(p_netUserPswd);
 
 	        string lhExpirationDate = String.Empty;
 

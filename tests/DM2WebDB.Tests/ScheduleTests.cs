@@ -41,6 +41,15 @@ namespace DM2WebDB.Tests
             Assert.Equal(0, jobId);
             Assert.Equal(0, lhJobId);
             Assert.Contains("Executing [SchedInsertPowerRstSearchPath] with @xmlText:[<CVGui_InsertPowerRstSearchPathReq searchId=\"0\"><paths searchPathId=\"0\" ccId=\"4\" ccNumber=\"2\" appType=\"33\" appId=\"51\" archiveFileId=\"8101\" archiveFileOffset=\"4096\" fileName=\"i8_mail&amp;1.msg\" exchLinkName=\"link\"></paths></CVGui_InsertPowerRstSearchPathReq>]", log);
+            Assert.Equal("i8_mail&1.msg", request[0].fileName);
+
+            // An empty restore request with these options still sends the final message; its
+            // destination and password are escaped in the message only.
+            var finalMessage = new StartPowerRstSearchReq(0, 3, 7, @"D:\R&D", "0000000000000000000000000000000000000010010000101000", "admin", "net-user", "p&ss", 33, 2, DateTime.MinValue);
+            log = TestLog.During(() => dmSchedule.instance().SubmitRestoreToScheduler("i8-user-1", new InsertPowerRstSearchPathReq(), finalMessage, ref jobId, ref lhJobId, true));
+            Assert.Contains(@"netUserPswd=""p&amp;ss""", LineWith(log, @"destPath=""D:\R&amp;D"""));
+            Assert.Equal(@"D:\R&D", finalMessage.destPath);
+            Assert.Equal("p&ss", finalMessage.netUserPswd);
         }
 
         [Fact]

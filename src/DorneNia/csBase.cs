@@ -1054,10 +1054,9 @@ namespace DM2WebDB.DorneNia
                 connection.Open();
                 cmd = new SqlCommand(sql, connection);
                 var result = cmd.ExecuteScalar();
-                // A null scalar maps to default(T). A DBNull result does not, and the cast then
-                // throws. The cast is unboxing, so T must match the column's CLR type exactly: int
-                // for an int column, not long.
-                return result == null ? default(T) : (T)result;
+                // No row, or a NULL value, maps to default(T). The cast is unboxing, so T must
+                // match the column's CLR type exactly: int for an int column, not long.
+                return result == null || result is DBNull ? default(T) : (T)result;
             }
             finally
             {
@@ -1116,7 +1115,7 @@ namespace DM2WebDB.DorneNia
             // field name that is not a valid identifier needs an explicit variable name.
             variableName = string.IsNullOrEmpty(variableName) ? fieldName : variableName;
 
-            if (valueClauses != null)
+            if (valueClauses != null && valueClauses.Length > 0)
             {
                 for (int i = 0; i < values.Count; i++)
                 {

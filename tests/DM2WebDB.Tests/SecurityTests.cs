@@ -30,6 +30,13 @@ namespace DM2WebDB.Tests
         }
 
         [Fact]
+        public void UserIdLookupWithNoNamesAsksForTheGuidsAlone()
+        {
+            string log = TestLog.During(() => Assert.Throws<System.Data.SqlClient.SqlException>(() => new dmSecurity().GetUserIdForUsers(new System.Collections.Generic.List<string>(), new System.Collections.Generic.List<string> { "test-guid" })));
+            Assert.Contains("FROM UmUsers WITH(NOLOCK) WHERE ( UserGuid IN (@UserGuid0))] with @UserGuid0:[test-guid]", log);
+        }
+
+        [Fact]
         public void AddressSuggestionLogsItsProcedureAndGivesNullWithoutTheServer()
         {
             DataTable suggestions = new DataTable();

@@ -72,8 +72,7 @@ namespace DM2WebDB
 		    // lhJobId are filled by the scheduler call.
 		    EvDebugDM2Wrapper l = LogUtil.getLogger();
 			bool result = false;
-			// This list is what goes to the bulk update, not rstRequest itself, so only items
-			// picked by the loop below are recorded.
+			// This list is what goes to the bulk update, not rstRequest itself.
 			CVGuiMsg.InsertPowerRstSearchPathReq powerRstSearchPathReq = new CVGuiMsg.InsertPowerRstSearchPathReq();
 			powerRstSearchPathReq.paths = new System.Collections.Generic.List<CVGuiMsg.PowerRstSearchItem>();
 			csSchedule objcsSchedule =new csSchedule(this);
@@ -95,34 +94,23 @@ namespace DM2WebDB
                 }
                 else
                 {
-                    // Counts items visited so far, starting at zero before the first item is
-                    // checked.
-                    int counter = 0;
+                    // Every restore item is recorded. With zero items the list stays empty but
+                    // the bulk update still runs.
                     for (int index = 0; index < rstRequest.RestoreItemCount; index++)
                     {
-                        // An item is picked when it is the last one and at most 500 items came
-                        // before it, or when exactly 500 came before it. With 3 items only index 2
-                        // is picked; with 501 items only index 500 is picked. With zero items the
-                        // list stays empty but the bulk update still runs.
-                        if (index == rstRequest.RestoreItemCount - 1 && counter <= 500 || counter == 500)
+                        // turboguid is always blank here, since the DM2WebDB item type has no
+                        // such field.
+                        powerRstSearchPathReq.paths.Add(new CVGuiMsg.PowerRstSearchItem()
                         {
-                            // turboguid is always blank here, since the DM2WebDB item type has no
-                            // such field.
-                            powerRstSearchPathReq.paths.Add(new CVGuiMsg.PowerRstSearchItem()
-                            {
-                                ccNumber = rstRequest[index].ccNumber,
-                                archiveFileId = rstRequest[index].archiveFileId,
-                                archiveFileOffset = rstRequest[index].archiveFileOffset,
-                                fileName = rstRequest[index].fileName,
-                                turboguid = string.Empty,
-                                appType = rstRequest[index].appType
-                            });
-                        }
-                        // Incremented after the check, so counter equals index at the time of the
-                        // test.
-                        counter++;
+                            ccNumber = rstRequest[index].ccNumber,
+                            archiveFileId = rstRequest[index].archiveFileId,
+                            archiveFileOffset = rstRequest[index].archiveFileOffset,
+                            fileName = rstRequest[index].fileName,
+                            turboguid = string.Empty,
+                            appType = rstRequest[index].appType
+                        });
                     }
-                    // Runs on every non-PST success, even when no item was picked.
+                    // Runs on every non-PST success.
                     sqlResultSet objSQLResultSet = new sqlResultSet(this);
                     objSQLResultSet.BulkUpdateRestoreJobID(userGUID, jobId, powerRstSearchPathReq);                    
                 }

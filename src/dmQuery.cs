@@ -193,8 +193,8 @@ namespace DM2WebDB
             dmQuery dmQueryObj = new dmQuery();
             DataTable dmQueryTable = null;
 
-            // offset is never advanced, so progress depends on each updated query no longer
-            // showing up in the legacy-only select (legacyQueryStatus true).
+            // A migrated query no longer shows up in the legacy-only select (legacyQueryStatus
+            // true); offset steps past each query that failed and so still shows up.
             int offset = 0,limit=10;
             ProcessExitCode processCode = ProcessExitCode.SUCCESS;
             do{
@@ -240,12 +240,14 @@ namespace DM2WebDB
                                 // A single failed query marks the whole run as FAILURE, but the
                                 // remaining queries are still processed.
                                 processCode = ProcessExitCode.FAILURE;
+                                offset++;
                                 LogUtil.getLogger().DebugLvl("dmQuery.migrateQueries", 4, "Updating Migrated Query for QueryId = [{0}] has failed", queryId);
                             }
                         }
                         catch (Exception e)
                         {
                             processCode = ProcessExitCode.FAILURE;
+                            offset++;
                             LogUtil.getLogger().DebugLvl("dmQuery.migrateQueries", 4, "Migrating Query for QueryId = [{0}] has failed", queryId);
                             LogUtil.getLogger().logException("dmQuery.migrateQueries", e);
 

@@ -110,7 +110,8 @@ namespace DM2WebDB
                             {
                                 smtpValuesToProcess.Remove(eachUser.smtpAddress);
                                 // A single address can map to several GUIDs. Each returned row
-                                // adds one GUID to the list for that address.
+                                // adds its GUID to the list for that address, unless the list
+                                // (which may be the cached one) already holds it.
                                 if (smtpToGuidsMapping.ContainsKey(cacheKeyForSmtpToGuids))
                                 {
                                     users = smtpToGuidsMapping[cacheKeyForSmtpToGuids];
@@ -120,12 +121,12 @@ namespace DM2WebDB
                                     users = new List<string>();
                                     smtpToGuidsMapping[cacheKeyForSmtpToGuids] = users;
                                 }
-                                users.Add(eachUser.userGuid);
+                                if (!users.Contains(eachUser.userGuid)) users.Add(eachUser.userGuid);
                             }
 
                             // The list is added to the cache only when no entry exists yet. An
-                            // existing cached list is never replaced here, even when this fetch
-                            // found more GUIDs.
+                            // existing cached list is never replaced here; a GUID this fetch found
+                            // that it lacked is added to it above.
                             if (cacheEntryForSmtpToGuids == null)
                             {
                                 DM2Cache.CacheImpl.Add(cacheKeyForSmtpToGuids, users);

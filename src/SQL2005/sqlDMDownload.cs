@@ -1302,7 +1302,7 @@ namespace DM2WebDB.SQL2005
             myLogger.DebugLvl("sqlDMDownload:GetDownloadOption", 2, "Received input param: downloadId [{0}] optionId [{1}]"
                                     , downloadId, optionId);
 
-            SqlCommand result = new SqlCommand($"select ISNULL({dmDownload.DMDownloadOption_Column.OptionValue}, '') from DMDownloadOption WITH (NOLOCK) " + 
+            SqlCommand result = new SqlCommand($"select ISNULL({dmDownload.DMDownloadOption_Column.OptionValue}, '') AS {dmDownload.DMDownloadOption_Column.OptionValue} from DMDownloadOption WITH (NOLOCK) " + 
                                 $"WHERE {dmDownload.DMDownloadOption_Column.OptionId}=@optionId AND {dmDownload.DMDownloadOption_Column.DownloadId}=@downloadId");
             result.Parameters.AddWithValue("@downloadId", downloadId);
             result.Parameters.AddWithValue("@optionId", optionId);

@@ -26,6 +26,7 @@ namespace DM2WebDB.SQL2005
         /// <param name="v"></param>
         internal sqlLegalHoldItemsToBackup(dbBase v)
         {
+            if (v == null) return;
             //get the columnm names
             string[] columnNames = Enum.GetNames(typeof(dmLegalHoldItemsToBackup.Columns));
             
